@@ -1,0 +1,62 @@
+using UnityEngine;
+using System.Collections;
+using UnityEngine.UI;
+
+public class ImageLoader : MonoBehaviour
+{
+    public static ImageLoader Instance;
+    [ConditionalHide(false)]
+    public bool isLoading = false;
+
+
+    private void Awake()
+    {
+        Instance = this;
+    }
+
+    public void LoadImageFromNet(string imgUrl, Image imgComponent)
+    {
+        if (imgComponent == null)
+            return;
+        if (imgUrl.Contains("http"))
+        {
+            Debug.Log("<Color=Yellow> ImgUrl: " + imgUrl + " \nImageComp : " + imgComponent.name + " </Color>");
+            StartCoroutine(Load(imgUrl, imgComponent));
+        }
+        else
+        {
+            imgComponent.enabled = false;
+            Debug.Log("<Color=Red>Image Loader : Wrong Url</Color>");
+        }
+
+    }
+
+    IEnumerator Load(string imgUrl, Image imgComponent)
+    {
+        Debug.Log("<Color=Yellow>Image Loader : Start Loading Image...</Color>");
+        isLoading = true;
+        WWW imageURLWWW = new WWW(imgUrl);
+        yield return imageURLWWW;
+
+        if (imageURLWWW.texture != null)
+        {
+            Sprite s = new Sprite();
+            s = Sprite.Create(imageURLWWW.texture, new Rect(0, 0, imageURLWWW.texture.width, imageURLWWW.texture.height), Vector2.zero);
+            imgComponent.sprite = s;
+            imgComponent.enabled = true;
+            Debug.Log("<Color=green>Image Loader :Image Loaded Successfly</Color>");
+        }
+        else
+        {
+            Debug.Log("<Color=red>Image Loader Faild : " + imageURLWWW.error + "</Color>");
+        }
+        isLoading = false;
+
+        if(gameObject.name== "TempImageLoader")
+        {
+            Destroy(gameObject);
+        }
+
+        yield return null;
+    }
+}
