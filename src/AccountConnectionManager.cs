@@ -346,6 +346,7 @@ public class AccountConnectionManager : MonoBehaviour
                 photonAuthVal.AddAuthParameter("username", playFabUser.AccountInfo.PlayFabId);
                 photonAuthVal.AddAuthParameter("token", result.PhotonCustomAuthenticationToken);
                 PhotonNetwork.AuthValues = photonAuthVal;
+                PhotonNetwork.playerName = playFabUser.AccountInfo.TitleInfo.DisplayName;
                 PhotonNetwork.ConnectUsingSettings(NetworkManager.Instance.photonVersion);
                 // Marks the session connected as soon as the Photon connect starts, without
                 // waiting for Photon's own callbacks.

@@ -52,6 +52,11 @@ public class MultiplayerGameManager : MonoBehaviour
 
     int lagTimer = 3;
 
+    /// <summary>
+    /// Seconds an opponent who left has to come back before it counts as their surrender.
+    /// </summary>
+    public float dcCounterDuration = 30f;
+
     private void Awake()
     {
         Instance = this;
@@ -824,6 +829,7 @@ public class MultiplayerGameManager : MonoBehaviour
     }
     public void StartDcCounter()
     {
+        Invoke("OpponentLeftTheGameAndDidntBack", dcCounterDuration);
     }
     /// <summary>
     /// Cancels a pending OpponentLeftTheGameAndDidntBack invoke, if one is scheduled by name.

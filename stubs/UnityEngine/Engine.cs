@@ -56,6 +56,11 @@ namespace UnityEngine
         /// <summary>Back to a clean engine: no objects, no queued work, clock at zero.</summary>
         public static void Reset()
         {
+            foreach (GameObject go in objects)
+            {
+                go.destroyed = true;
+                foreach (Component c in go.components) c.destroyed = true;
+            }
             objects.Clear(); behaviours.Clear(); pendingDestroy.Clear(); coroutines.Clear();
             invokes.Clear(); posted.Clear(); tickers.Clear(); Errors.Clear();
             pendingScene = null; building = 0; ClockMs = 0; FrameCount = 0;
@@ -216,8 +221,36 @@ namespace UnityEngine
         {
             if (c is MonoBehaviour mb)
             {
+                if (mb.GetType().Assembly != typeof(Engine).Assembly) FillSerializedFields(mb, 0);
                 behaviours.Add(mb);
                 if (building == 0 && mb.gameObject.activeInHierarchy) Awake(mb);
+            }
+        }
+
+        /// <summary>
+        /// As Unity's deserializer does for a script: serialized strings, lists, arrays, UnityEvents and
+        /// [Serializable] classes that are still null get an empty value.
+        /// </summary>
+        private static void FillSerializedFields(object target, int depth)
+        {
+            for (Type t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) || f.GetValue(target) != null) continue;
+                    Type ft = f.FieldType;
+                    object value = null;
+                    if (ft == typeof(string)) value = "";
+                    else if (ft.IsArray) value = Array.CreateInstance(ft.GetElementType(), 0);
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(ft);
+                    else if (typeof(UnityEventBase).IsAssignableFrom(ft) && !ft.IsAbstract) value = Activator.CreateInstance(ft);
+                    else if (depth < 3 && ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && ft.IsDefined(typeof(SerializableAttribute), false) && ft.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        value = Activator.CreateInstance(ft);
+                        FillSerializedFields(value, depth + 1);
+                    }
+                    if (value != null) f.SetValue(target, value);
+                }
             }
         }
 
