@@ -40,6 +40,7 @@ namespace Host
             commands["pause"] = (a, rest) => Engine.RunOnLoop(() => Engine.SendToAll("OnApplicationPause", true));
             commands["resume"] = (a, rest) => Engine.RunOnLoop(() => Engine.SendToAll("OnApplicationPause", false));
             commands["quit"] = (a, rest) => Quit = true;
+            Commands.Register(this);
 
             Engine.LoadNow(0);
             Engine.Step();

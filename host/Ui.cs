@@ -97,6 +97,17 @@ namespace Host
             return slider;
         }
 
+        /// <summary>Fills a private [SerializeField] field, as the inspector does.</summary>
+        public static void Set(object target, string field, object value)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (f != null) { f.SetValue(target, value); return; }
+            }
+            throw new ArgumentException(target.GetType().Name + " has no field " + field);
+        }
+
         /// <summary>Missing art: a blank placeholder that only carries its name.</summary>
         public static Sprite Sprite(string name) => new Sprite { name = name };
 
