@@ -73,7 +73,7 @@ namespace Host
                     Exception last = null;
                     for (int count = 0; count <= Math.Max(1, a.Length - 4) && args == null; count++)
                     {
-                        string[] raw = count == 0 ? new string[0] : rest.Split(new[] { ' ' }, count);
+                        string[] raw = count == 0 ? new string[0] : rest.Split(new[] { ' ' }, count).Select(r => r == "-" ? "" : r).ToArray();
                         try { args = PhotonServer.ParseArgs(method, raw); }
                         catch (Exception e) when (e is ArgumentException || e is FormatException) { last = e; }
                     }
