@@ -58,7 +58,7 @@ namespace Host
                 Ui.Button(pages[i], menu, snap, s => s.GoToScreen(page)).transform.localScale = Vector3.one * 0.8f;
             }
 
-            LobbyPage(canvas, refs, rooms);
+            LobbyPage(canvas, refs, rooms, ads);
             RoomScreen(canvas, refs, rooms, ads, main);
             TournamentPage(canvas, refs);
             ShopPage(canvas, prefabs, refs, toggles);
@@ -69,7 +69,7 @@ namespace Host
             Notifications(canvas);
         }
 
-        private static void LobbyPage(Transform canvas, MainSceneReferenceManager refs, RoomUtilityManager rooms)
+        private static void LobbyPage(Transform canvas, MainSceneReferenceManager refs, RoomUtilityManager rooms, AdsController ads)
         {
             refs.lobbyScene = Ui.Panel("Lobby", canvas);
             Transform lobby = refs.lobbyScene.transform;
@@ -89,7 +89,7 @@ namespace Host
 
             refs.lobbyPopupScene = Ui.Panel("CreateRoomPopup", canvas, false);
             Transform popup = refs.lobbyPopupScene.transform;
-            Ui.Button("CreateRoomBtn", lobby, refs.lobbyPopupScene, p => p.Show(false), "Create a room");
+            Ui.Button("CreateRoomBtn", lobby, refs.lobbyPopupScene, p => p.Show(false), "Create a room").onClick.AddPersistentListener(ads, a => a.HideBanner());
             refs.roomName_If = Ui.Input("RoomNameInput", popup, "Room name");
             refs.isPublic_Toggle = Ui.Toggle("PublicToggle", popup, true, "Public");
             refs.roomPassword_If = Ui.Input("RoomPasswordInput", popup, "Password");
@@ -100,7 +100,7 @@ namespace Host
             var bets = Ui.Slider("BetsSlider", popup, 0, 10, 0);
             bets.onValueChanged.AddPersistentListener(rooms, (r, v) => r.SetBetsNbr(v == 0 ? -1 : (int)v));
             Ui.Button("CreateBtn", popup, rooms, r => r.CreateLobbyRoom(), "Create");
-            Ui.Button("CloseCreateRoomBtn", popup, refs.lobbyPopupScene, p => p.Hide(false), "Close");
+            Ui.Button("CloseCreateRoomBtn", popup, refs.lobbyPopupScene, p => p.Hide(false), "Close").onClick.AddPersistentListener(ads, a => a.ShowBanner());
 
             refs.passwordPopup = Ui.Panel("PasswordPopup", canvas, false);
             refs.password_If = Ui.Input("PasswordInput", refs.passwordPopup.transform, "Password");
