@@ -12,7 +12,8 @@ namespace Host
     /// <summary>
     /// The commands for what is not the local player: who the Facebook and Google stand-ins sign in,
     /// the other players (a PlayFab account made when first named, and a Photon client), writes to the
-    /// online database as another user would, and the local connection.
+    /// online database as another user would (and reads of it), the PlayFab server's time (UTC, or "now")
+    /// and the local connection.
     /// </summary>
     public static class Commands
     {
@@ -31,7 +32,13 @@ namespace Host
             });
             session.AddCommand("player", (a, line) => Player(Session.Arg(a, 1), Session.Arg(a, 2), a, line, session));
             session.AddCommand("drop", (a, line) => Guard(PhotonServer.DropLocalConnection));
-            session.AddCommand("db", (a, line) => FirebaseServer.Write(Session.Arg(a, 1), Session.Rest(line, 2)));
+            session.AddCommand("db", (a, line) =>
+            {
+                if (a.Length > 2) FirebaseServer.Write(Session.Arg(a, 1), Session.Rest(line, 2));
+                else UnityEngine.Engine.Show("db " + Session.Arg(a, 1) + " = " + (FirebaseServer.Read(a[1]) ?? "null"));
+            });
+            session.AddCommand("server-time", (a, line) => PlayFabServer.ServerTime = Session.Arg(a, 1) == "now" ? (DateTime?)null
+                : DateTime.SpecifyKind(DateTime.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture), DateTimeKind.Utc));
         }
 
         /// <summary>The PlayFab id of another player, with its PlayFab account and Photon client made when first named.</summary>

@@ -180,7 +180,6 @@ namespace Host
                 {
                     refs.tornement_Player3Image_image = image; refs.tornement_Player3Name_txt = name; refs.tornement_Player3Wins_txt = wins;
                     refs.tornement_Player3Rank_txt = Ui.Text("TournamentPlayer3Rank", card);
-                    card.gameObject.SetActive(false);
                 }
             }
         }

@@ -686,6 +686,12 @@ namespace PlayFab.Internal
         internal static int? GetStatistic(string playFabId, string name) =>
             Existing(playFabId).Statistics.TryGetValue(name, out int value) ? value : (int?)null;
 
+        internal static void SetStatistic(string playFabId, string name, int? value)
+        {
+            if (value == null) Existing(playFabId).Statistics.Remove(name);
+            else Existing(playFabId).Statistics[name] = value.Value;
+        }
+
         internal static void SetTitleData(string key, string value)
         {
             if (value == null) title.TitleData.Remove(key);

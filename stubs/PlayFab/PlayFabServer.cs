@@ -25,6 +25,9 @@ namespace PlayFab
 
         public static int? GetStatistic(string playFabId, string name) => PlayFabBackend.GetStatistic(playFabId, name);
 
+        /// <summary>A null value removes the statistic.</summary>
+        public static void SetStatistic(string playFabId, string name, int? value) => PlayFabBackend.SetStatistic(playFabId, name, value);
+
         /// <summary>A null value removes the key.</summary>
         public static void SetTitleData(string key, string value) => PlayFabBackend.SetTitleData(key, value);
     }
