@@ -552,6 +552,8 @@ public class NetworkManager : MonoBehaviour
                     int.Parse(PhotonNetwork.room.CustomProperties["BN"].ToString()) == -1 ? "∞" : PhotonNetwork.room.CustomProperties["BN"].ToString();
                     MainSceneReferenceManager.Instance.roomTimePerTurn.text = RoomUtilityManager.Instance.FromSecondsToTimeFormat((int)PhotonNetwork.room.CustomProperties["TPT"]);
                 }
+                //the data is for this join only, a join from an invitation has none
+                lastJoinedRoomData.Clear();
 
                 MainSceneReferenceManager.Instance.startOrReady_Btn.interactable = true;
 

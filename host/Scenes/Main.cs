@@ -143,6 +143,7 @@ namespace Host
             leave.onClick.AddPersistentListener(refs.roomTopMenuScene, p => p.Hide(false));
             leave.onClick.AddPersistentListener(refs.topMenuScene, p => p.Show(false));
             leave.onClick.AddPersistentListener(refs.lobbyScene, p => p.Show(false));
+            leave.onClick.AddPersistentListener(refs.middleScrolMenu, p => p.Show(false));
             leave.onClick.AddPersistentListener(ads, a => a.ShowBanner());
 
             refs.invitationPopup = Ui.Panel("InvitationPopup", canvas, false);
