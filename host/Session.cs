@@ -80,15 +80,16 @@ namespace Host
 
         public static string Arg(string[] args, int i) => i < args.Length ? args[i] : throw new HostException("missing argument " + i + " of " + args[0]);
 
-        /// <summary>The rest of the line from the given word on, spaces kept.</summary>
+        /// <summary>The rest of the line after the given number of words and the one space that follows them, spaces kept.</summary>
         public static string Rest(string line, int words)
         {
             string rest = line;
             for (int i = 0; i < words; i++)
             {
+                rest = rest.TrimStart();
                 int space = rest.IndexOf(' ');
                 if (space < 0) return "";
-                rest = rest.Substring(space + 1).TrimStart();
+                rest = rest.Substring(space + 1);
             }
             return rest;
         }

@@ -122,9 +122,7 @@ namespace Tests
             Run("click CreateRoomBtn", "toggle PublicToggle off");
             foreach (string name in new[] { "ab", "abcdefghijklmnopqrstu", " abc" })
             {
-                // Set as typed: the host's type command drops leading spaces.
-                Get<InputField>("RoomNameInput").text = name;
-                Run("click CreateBtn");
+                Run("type RoomNameInput " + name, "click CreateBtn");
                 Assert.Equal(nameError, Text("NotificationTxt"));
             }
             // 3 and 20 characters pass the name check and meet the password one.
