@@ -12,7 +12,7 @@ namespace Host
     /// <summary>
     /// The commands for what is not the local player: who the Facebook and Google stand-ins sign in,
     /// the other players (a PlayFab account made when first named, and a Photon client), writes to the
-    /// online database as another user would, and the local connection.
+    /// online database as another user would, the title data and the local connection (and its ping).
     /// </summary>
     public static class Commands
     {
@@ -31,7 +31,9 @@ namespace Host
             });
             session.AddCommand("player", (a, line) => Player(Session.Arg(a, 1), Session.Arg(a, 2), a, line, session));
             session.AddCommand("drop", (a, line) => Guard(PhotonServer.DropLocalConnection));
+            session.AddCommand("ping", (a, line) => PhotonServer.Ping = int.Parse(Session.Arg(a, 1)));
             session.AddCommand("db", (a, line) => FirebaseServer.Write(Session.Arg(a, 1), Session.Rest(line, 2)));
+            session.AddCommand("title-data", (a, line) => PlayFabServer.SetTitleData(Session.Arg(a, 1), Session.Arg(a, 2)));
         }
 
         /// <summary>The PlayFab id of another player, with its PlayFab account and Photon client made when first named.</summary>
@@ -58,13 +60,27 @@ namespace Host
                     UnityEngine.Engine.Show(name + " created the room " + room);
                     break;
                 case "join":
-                    Guard(() => PhotonServer.JoinRoom(id, a.Length > 3 ? a[3] : PhotonNetwork.room?.Name ?? throw new HostException("you are in no room")));
+                    // ROOMID, or the room's name (RN) as the lobby lists it
+                    string target = a.Length > 3 ? PhotonNetwork.GetRoomList().FirstOrDefault(r => a[3].Equals(r.CustomProperties["RN"]))?.Name ?? a[3] : null;
+                    Guard(() => PhotonServer.JoinRoom(id, target ?? PhotonNetwork.room?.Name ?? throw new HostException("you are in no room")));
                     break;
                 case "leave":
                     Guard(() => PhotonServer.LeaveRoom(id));
                     break;
                 case "kick":
                     Guard(() => PhotonServer.Kick(id));
+                    break;
+                case "props":
+                    var set = new Hashtable();
+                    for (int i = 3; i < a.Length; i += 2)
+                    {
+                        string value = Session.Arg(a, i + 1);
+                        set[a[i]] = int.TryParse(value, out int n) ? n : value == "@me" ? PhotonNetwork.player.UserId : value.StartsWith("@") ? OtherPlayer(value.Substring(1)) : (object)value;
+                    }
+                    Guard(() => PhotonServer.SetRoomProperties(id, set));
+                    break;
+                case "maxplayers":
+                    Guard(() => PhotonServer.SetRoomProperties(id, null, int.Parse(Session.Arg(a, 3))));
                     break;
                 case "rpc":
                     string method = Session.Arg(a, 3);
@@ -81,7 +97,7 @@ namespace Host
                     Guard(() => PhotonServer.SendRpc(id, method, args));
                     break;
                 default:
-                    throw new HostException("player NAME room|join|leave|kick|rpc ...");
+                    throw new HostException("player NAME room|join|leave|kick|props|maxplayers|rpc ...");
             }
         }
 

@@ -33,7 +33,7 @@ public class GameUiManager : MonoBehaviour {
             case GameState.State.Checkmate:
                 if (MultiplayerGameManager.Instance.isLocalPlayerSpectator) {
                     MultiplayerGameSceneReference.Instance.victoryUi.Show (false);
-                    if (!isTurnForWhite) {
+                    if (isTurnForWhite) {
                         MultiplayerGameSceneReference.Instance.whoWin.text = LocalizationManager.Instance.GetWord ("black") + " gagne";
                     } else {
                         MultiplayerGameSceneReference.Instance.whoWin.text = LocalizationManager.Instance.GetWord ("white") + " gagne";

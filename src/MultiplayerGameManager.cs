@@ -407,9 +407,10 @@ public class MultiplayerGameManager : MonoBehaviour
     }
     void OnTurnEnd()
     {
-        // Turn changes that are not the latest position are ignored. This includes those replayed
-        // from history, so they do not reset clocks or start extra timer coroutines.
-        if (!BoardManager.Instance.IsLast) return;
+        // Turn changes that are not the latest position are ignored, and so are those replayed
+        // from history before the game is synced, so they do not reset clocks or start extra
+        // timer coroutines.
+        if (!BoardManager.Instance.IsLast || !isSynced) return;
 
         // Both clocks reset each turn. Per-turn time does not carry over.
         whitePlayerCurrentTimePerTurn = timePerTurn;

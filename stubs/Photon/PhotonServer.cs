@@ -101,6 +101,22 @@ namespace Photon
             Remove(c.Player);
         }
 
+        /// <summary>That player, in a room, merges properties into the room's (a null value removes that key); a maxPlayers of 0 or more sets the cap too.</summary>
+        public static void SetRoomProperties(string userId, Hashtable properties, int maxPlayers = -1)
+        {
+            OtherClient c = Known(userId);
+            if (c.Player == null) throw new InvalidOperationException(userId + " is not in a room.");
+            if (maxPlayers > 255) throw new ArgumentOutOfRangeException(nameof(maxPlayers), "MaxPlayers is 0 (no limit) to 255.");
+            Room room = c.Player.room;
+            if (properties != null)
+                foreach (KeyValuePair<object, object> pair in properties)
+                {
+                    if (pair.Value == null) room.CustomProperties.Remove(pair.Key);
+                    else room.CustomProperties[pair.Key] = pair.Value;
+                }
+            if (maxPlayers >= 0) room.SetMaxPlayers(maxPlayers);
+        }
+
         /// <summary>That player, the master of the local client's room, closes the local client's connection to the room.</summary>
         public static void Kick(string userId)
         {

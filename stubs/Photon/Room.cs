@@ -57,6 +57,9 @@ public class Room : RoomInfo
 
     internal PhotonPlayer Master => players.Count > 0 ? players[0] : null;
 
+    /// <summary>For another player's change (PhotonServer.SetRoomProperties), made on the server whoever is inside.</summary>
+    internal void SetMaxPlayers(int value) => maxPlayers = value;
+
     public override int PlayerCount => players.Count;
 
     public new int MaxPlayers
