@@ -108,6 +108,7 @@ public class BoardManager : MonoBehaviour
     /// </summary>
     private int waitforPromoX = -1;
     private int waitforPromoY = -1;
+    private Chessman waitforPromoPawn;
 
     [Header("Promotion Ui")]
     public List<Sprite> chessmanSprites;
@@ -718,6 +719,7 @@ public class BoardManager : MonoBehaviour
                         {
                             waitforPromoX = x;
                             waitforPromoY = y;
+                            waitforPromoPawn = selectedChessman;
                             areWeWaitingForPromotion = true;
                             Debug.Log("<color='red'>We are waiting for Promotion</color>");
                             return;
@@ -999,10 +1001,12 @@ public class BoardManager : MonoBehaviour
 
     /// <summary>
     /// Walks back or forward until exactly `selected` moves are applied. Values outside 0..Count
-    /// would index past the list.
+    /// would index past the list. A pawn move's entry also applies the promotion that follows it.
     /// </summary>
     public void GoToSelected(int selected)
     {
+        if (selected < moveHistoryList.Count && moveHistoryList[selected] is PromotionMove) selected++;
+
         while (currentPositionInMoveHistoryList > selected)
         {
             var move = moveHistoryList[currentPositionInMoveHistoryList-1];
@@ -1295,6 +1299,8 @@ public class BoardManager : MonoBehaviour
     {
         Vector2 movementAddon = new Vector2(x,y);
         Debug.Log("We are in Promotion");
+        // The choice may come while an earlier position is shown; the promotion goes on the live board.
+        if (!IsLast) GoToLast();
         if (isMultiplayerGame)
         {
             if (!isFromRpc)
@@ -1303,7 +1309,8 @@ public class BoardManager : MonoBehaviour
             }
             else
             {
-               // Reselect the piece
+               // Reselect the piece; looking back in the history meanwhile clears the selection
+                pawn = selectedChessman = waitforPromoPawn;
                 Debug.Log("We are no longer waiting for Promotion");
                 Debug.Log("x:" + selectedChessman.CurrentX + "   y:" + selectedChessman.CurrentY);
                 // Replays the deferred pawn move. Since areWeWaitingForPromotion is still true,

@@ -1,6 +1,6 @@
 // Stand-in for DG.Tweening (DOTween): DOScale and DOShakeRotation end after their duration on the host
 // clock, apply their end value and call OnComplete (at once when set after the end). From() swaps the
-// start and end values.
+// start and end values. A shake leaves the target turned by its strength (about z) until it ends.
 using System;
 using UnityEngine;
 
@@ -62,7 +62,11 @@ namespace DG.Tweening
         public static Tweener DOScale(this Transform target, float endValue, float duration) =>
             new Tweener(target, Vector3.one * endValue, duration, () => target.localScale, v => target.localScale = v);
 
-        public static Tweener DOShakeRotation(this Transform target, float duration, float strength = 90, int vibrato = 10, float randomness = 90, bool fadeOut = true) =>
-            new Tweener(target, target.eulerAngles, duration, () => target.eulerAngles, v => target.eulerAngles = v);
+        public static Tweener DOShakeRotation(this Transform target, float duration, float strength = 90, int vibrato = 10, float randomness = 90, bool fadeOut = true)
+        {
+            var shake = new Tweener(target, target.eulerAngles, duration, () => target.eulerAngles, v => target.eulerAngles = v);
+            target.eulerAngles += new Vector3(0, 0, strength);
+            return shake;
+        }
     }
 }
