@@ -24,13 +24,9 @@ namespace Facebook.Unity
     {
         string Error { get; }
         string RawResult { get; }
-        bool Cancelled { get; }
     }
 
-    public interface ILoginResult : IResult
-    {
-        AccessToken AccessToken { get; }
-    }
+    public interface ILoginResult : IResult { }
 
     public interface IGraphResult : IResult { }
 
@@ -40,14 +36,12 @@ namespace Facebook.Unity
 
         public string TokenString { get; }
         public string UserId { get; }
-        public DateTime ExpirationTime { get; }
         public IEnumerable<string> Permissions { get; }
 
         internal AccessToken(string userId, IEnumerable<string> permissions)
         {
             UserId = userId;
             TokenString = "fbtoken:" + userId;
-            ExpirationTime = DateTime.UtcNow.AddDays(60);
             Permissions = permissions.ToList();
         }
     }
@@ -56,8 +50,6 @@ namespace Facebook.Unity
     {
         public string Error { get; set; }
         public string RawResult { get; set; }
-        public bool Cancelled { get; set; }
-        public AccessToken AccessToken { get; set; }
     }
 
     /// <summary>Which Facebook account the player signs in with; by default nobody, and the login fails.</summary>
@@ -130,20 +122,12 @@ namespace Facebook.Unity
                 if (id == null)
                 {
                     result.Error = "Login failed: no Facebook account is signed in on this device";
-                    result.RawResult = JsonConvert.SerializeObject(new Dictionary<string, object> { { "error", result.Error } });
                 }
                 else
                 {
                     userName = name;
                     userEmail = email;
                     AccessToken.CurrentAccessToken = new AccessToken(id, granted);
-                    result.AccessToken = AccessToken.CurrentAccessToken;
-                    result.RawResult = JsonConvert.SerializeObject(new Dictionary<string, object>
-                    {
-                        { "user_id", id },
-                        { "access_token", AccessToken.CurrentAccessToken.TokenString },
-                        { "permissions", string.Join(",", granted) }
-                    });
                 }
                 callback?.Invoke(result);
             });

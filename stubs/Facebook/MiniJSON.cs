@@ -24,8 +24,6 @@ namespace Facebook.MiniJSON
             }
         }
 
-        public static string Serialize(object obj) => JsonConvert.SerializeObject(obj);
-
         private static object ToObject(JToken token)
         {
             switch (token)

@@ -44,7 +44,6 @@ namespace Firebase.Auth
 
         public static FirebaseAuth DefaultInstance => instance;
 
-        public FirebaseApp App => FirebaseApp.DefaultInstance;
         public FirebaseUser CurrentUser { get; private set; }
 
         /// <summary>Raised on the frame loop after every sign-in and sign-out.</summary>

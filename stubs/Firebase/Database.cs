@@ -18,7 +18,6 @@ namespace Firebase.Database
 
         public static FirebaseDatabase DefaultInstance => instance;
 
-        public FirebaseApp App => FirebaseApp.DefaultInstance;
         public DatabaseReference RootReference => new DatabaseReference(new string[0]);
 
         public DatabaseReference GetReference(string path) => new DatabaseReference(FirebaseServer.Split(path));
@@ -46,8 +45,6 @@ namespace Firebase.Database
         internal string PathText => string.Join("/", segments);
         internal bool Filtered => orderBy != null || equalTo != null || limitToLast.HasValue;
         internal string QueryText => (orderBy ?? "") + "|" + (equalTo?.ToString(Newtonsoft.Json.Formatting.None) ?? "") + "|" + limitToLast;
-
-        public DatabaseReference Reference => new DatabaseReference(segments);
 
         public Query OrderByChild(string path)
         {
@@ -99,8 +96,6 @@ namespace Firebase.Database
         internal DatabaseReference(string[] segments) : base(segments, null, null, null) { }
 
         public string Key => segments.Length == 0 ? null : segments[segments.Length - 1];
-        public DatabaseReference Parent => segments.Length == 0 ? null : new DatabaseReference(segments.Take(segments.Length - 1).ToArray());
-        public DatabaseReference Root => new DatabaseReference(new string[0]);
 
         public DatabaseReference Child(string path) => new DatabaseReference(segments.Concat(FirebaseServer.Split(path)).ToArray());
 
@@ -140,14 +135,9 @@ namespace Firebase.Database
         }
 
         public string Key => segments.Length == 0 ? null : segments[segments.Length - 1];
-        public DatabaseReference Reference => new DatabaseReference(segments);
 
         /// <summary>Null when absent; long, double, bool, string, Dictionary&lt;string, object&gt; or List&lt;object&gt;.</summary>
         public object Value => FirebaseServer.ToValue(token, queryOrder);
-
-        public bool Exists => token != null;
-        public bool HasChildren => token is JObject;
-        public long ChildrenCount => token is JObject o ? o.Count : 0;
 
         /// <summary>In key order, or in the query's order for a snapshot of a query.</summary>
         public IEnumerable<DataSnapshot> Children
@@ -160,34 +150,16 @@ namespace Firebase.Database
             }
         }
 
-        public DataSnapshot Child(string path)
-        {
-            string[] sub = FirebaseServer.Split(path);
-            return new DataSnapshot(segments.Concat(sub).ToArray(), FirebaseServer.Get(token, sub));
-        }
-
-        public bool HasChild(string path) => FirebaseServer.Get(token, FirebaseServer.Split(path)) != null;
-
         /// <summary>The value as JSON, or null when absent.</summary>
         public string GetRawJsonValue() => FirebaseServer.Raw(token, queryOrder);
-
-        public object GetValue(bool useExportFormat) => Value;
 
         public override string ToString() => "DataSnapshot { key = " + Key + ", value = " + GetRawJsonValue() + " }";
     }
 
+    /// <summary>The in-memory database never fails, so events come without one.</summary>
     public sealed class DatabaseError
     {
-        public int Code { get; }
         public string Message { get; }
-        public string Details { get; }
-
-        internal DatabaseError(int code, string message, string details = "")
-        {
-            Code = code;
-            Message = message;
-            Details = details;
-        }
     }
 
     public sealed class ValueChangedEventArgs : EventArgs
@@ -195,24 +167,20 @@ namespace Firebase.Database
         public DataSnapshot Snapshot { get; }
         public DatabaseError DatabaseError { get; }
 
-        internal ValueChangedEventArgs(DataSnapshot snapshot, DatabaseError error = null)
+        internal ValueChangedEventArgs(DataSnapshot snapshot)
         {
             Snapshot = snapshot;
-            DatabaseError = error;
         }
     }
 
     public sealed class ChildChangedEventArgs : EventArgs
     {
         public DataSnapshot Snapshot { get; }
-        public string PreviousChildName { get; }
         public DatabaseError DatabaseError { get; }
 
-        internal ChildChangedEventArgs(DataSnapshot snapshot, string previousChildName, DatabaseError error = null)
+        internal ChildChangedEventArgs(DataSnapshot snapshot)
         {
             Snapshot = snapshot;
-            PreviousChildName = previousChildName;
-            DatabaseError = error;
         }
     }
 

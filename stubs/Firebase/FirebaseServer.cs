@@ -27,12 +27,8 @@ namespace Firebase.Database
             public List<KeyValuePair<string, JToken>> LastChildren;
         }
 
-        private const string PushChars = "-0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ_abcdefghijklmnopqrstuvwxyz";
-
         private static readonly List<Listener> listeners = new List<Listener>();
-        private static readonly Random random = new Random();
-        private static readonly int[] pushSuffix = new int[12];
-        private static long lastPushMs = -1;
+        private static long pushCount;
         private static JToken root;
 
         internal static readonly IComparer<string> KeyOrder = Comparer<string>.Create(CompareKeys);
@@ -70,7 +66,7 @@ namespace Firebase.Database
         {
             foreach (Listener l in listeners) l.Active = false;
             listeners.Clear();
-            lastPushMs = -1;
+            pushCount = 0;
             root = LoadSeed();
         }
 
@@ -202,16 +198,12 @@ namespace Firebase.Database
                     var obj = new JObject();
                     foreach (DictionaryEntry entry in dictionary) obj[Convert.ToString(entry.Key, CultureInfo.InvariantCulture)] = ToToken(entry.Value) ?? JValue.CreateNull();
                     return obj;
-                case IEnumerable list:
-                    var array = new JArray();
-                    foreach (object item in list) array.Add(ToToken(item) ?? JValue.CreateNull());
-                    return array;
                 default:
-                    throw new ArgumentException("Invalid database value of type " + value.GetType().Name + ": use a string, number, bool, dictionary or list.");
+                    throw new ArgumentException("Invalid database value of type " + value.GetType().Name + ": use a string, number, bool or dictionary.");
             }
         }
 
-        /// <summary>As the Unity SDK gives values: an object whose keys are mostly 0..n becomes a List.</summary>
+        /// <summary>As the Unity SDK gives values: objects as Dictionary&lt;string, object&gt;, integers as long.</summary>
         internal static object ToValue(JToken token, bool keepOrder = false)
         {
             switch (token)
@@ -220,12 +212,6 @@ namespace Firebase.Database
                     return null;
                 case JObject o:
                     var props = keepOrder ? o.Properties().ToList() : o.Properties().OrderBy(p => p.Name, KeyOrder).ToList();
-                    if (AsArrayLength(o) is int length)
-                    {
-                        var list = new List<object>(new object[length]);
-                        foreach (JProperty p in props) list[int.Parse(p.Name, CultureInfo.InvariantCulture)] = ToValue(p.Value);
-                        return list;
-                    }
                     var dictionary = new Dictionary<string, object>();
                     foreach (JProperty p in props) dictionary[p.Name] = ToValue(p.Value);
                     return dictionary;
@@ -240,48 +226,12 @@ namespace Firebase.Database
             }
         }
 
-        private static int? AsArrayLength(JObject o)
-        {
-            int max = -1;
-            foreach (JProperty p in o.Properties())
-            {
-                if (!IsIndex(p.Name, out int index)) return null;
-                max = Math.Max(max, index);
-            }
-            return max < 2 * o.Count ? max + 1 : (int?)null;
-        }
-
-        private static bool IsIndex(string key, out int index) =>
-            int.TryParse(key, NumberStyles.None, CultureInfo.InvariantCulture, out index) && index.ToString(CultureInfo.InvariantCulture) == key;
-
         internal static string Raw(JToken token, bool keepOrder) =>
             token == null ? null : JsonConvert.SerializeObject(ToValue(token, keepOrder), Formatting.None);
 
-        internal static string PushKey()
-        {
-            long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-            if (now > lastPushMs)
-            {
-                lastPushMs = now;
-                for (int i = 0; i < pushSuffix.Length; i++) pushSuffix[i] = random.Next(PushChars.Length);
-            }
-            else
-            {
-                int i = pushSuffix.Length - 1;
-                for (; i >= 0 && pushSuffix[i] == PushChars.Length - 1; i--) pushSuffix[i] = 0;
-                if (i >= 0) pushSuffix[i]++;
-                else lastPushMs++;
-            }
-            var key = new char[8 + pushSuffix.Length];
-            long time = lastPushMs;
-            for (int i = 7; i >= 0; i--)
-            {
-                key[i] = PushChars[(int)(time % 64)];
-                time /= 64;
-            }
-            for (int i = 0; i < pushSuffix.Length; i++) key[8 + i] = PushChars[pushSuffix[i]];
-            return new string(key);
-        }
+        /// <summary>Unique, and sorting after every key pushed before it: the time, then a count.</summary>
+        internal static string PushKey() =>
+            "-" + DateTimeOffset.UtcNow.ToUnixTimeMilliseconds().ToString("D13", CultureInfo.InvariantCulture) + (++pushCount).ToString("D6", CultureInfo.InvariantCulture);
 
         #endregion
 
@@ -371,8 +321,7 @@ namespace Firebase.Database
             {
                 l.LastChildren = Children(q);
                 if (kind == ListenerKind.ChildAdded)
-                    for (int i = 0; i < l.LastChildren.Count; i++)
-                        RaiseChild(l, l.LastChildren[i], i == 0 ? null : l.LastChildren[i - 1].Key);
+                    foreach (var child in l.LastChildren) RaiseChild(l, child);
             }
         }
 
@@ -405,14 +354,13 @@ namespace Firebase.Database
                 List<KeyValuePair<string, JToken>> current = Children(l.Query);
                 if (l.Kind == ListenerKind.ChildAdded)
                 {
-                    for (int i = 0; i < current.Count; i++)
-                        if (!l.LastChildren.Any(c => c.Key == current[i].Key))
-                            RaiseChild(l, current[i], i == 0 ? null : current[i - 1].Key);
+                    foreach (var added in current.Where(c => !l.LastChildren.Any(n => n.Key == c.Key)))
+                        RaiseChild(l, added);
                 }
                 else
                 {
                     foreach (var gone in l.LastChildren.Where(c => !current.Any(n => n.Key == c.Key)))
-                        RaiseChild(l, gone, null);
+                        RaiseChild(l, gone);
                 }
                 l.LastChildren = current;
             }
@@ -427,10 +375,10 @@ namespace Firebase.Database
             });
         }
 
-        private static void RaiseChild(Listener l, KeyValuePair<string, JToken> child, string previousKey)
+        private static void RaiseChild(Listener l, KeyValuePair<string, JToken> child)
         {
             var snapshot = new DataSnapshot(l.Query.segments.Append(child.Key).ToArray(), child.Value.DeepClone());
-            var args = new ChildChangedEventArgs(snapshot, previousKey);
+            var args = new ChildChangedEventArgs(snapshot);
             Engine.Post(() =>
             {
                 if (l.Active) ((EventHandler<ChildChangedEventArgs>)l.Handler)(l.Query, args);

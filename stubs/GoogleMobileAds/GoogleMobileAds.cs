@@ -7,47 +7,23 @@ namespace GoogleMobileAds.Api
 {
     public static class MobileAds
     {
-        public static string AppId { get; private set; }
-
-        static MobileAds()
-        {
-            Engine.OnReset(BannerView.Reset);
-        }
-
         public static void Initialize(string appId)
         {
-            AppId = appId;
             Debug.Log("Mobile Ads: initialised" + (string.IsNullOrEmpty(appId) ? " without an app id" : " for " + appId));
         }
-
-        internal static void Reset() => AppId = null;
     }
 
     public enum AdPosition
     {
         Top,
-        Bottom,
-        TopLeft,
-        TopRight,
-        BottomLeft,
-        BottomRight,
-        Center
+        Bottom
     }
 
     public sealed class AdSize
     {
-        public static readonly AdSize Banner = new AdSize(320, 50);
-        public static readonly AdSize MediumRectangle = new AdSize(300, 250);
-        public static readonly AdSize SmartBanner = new AdSize(-1, -2);
+        public static readonly AdSize Banner = new AdSize();
 
-        public int Width { get; }
-        public int Height { get; }
-
-        public AdSize(int width, int height)
-        {
-            Width = width;
-            Height = height;
-        }
+        private AdSize() { }
     }
 
     public sealed class AdRequest
@@ -62,7 +38,7 @@ namespace GoogleMobileAds.Api
 
     /// <summary>
     /// Shown once loaded unless hidden; Show and Hide only change what the player sees once it has loaded.
-    /// A banner made before the last Engine.Reset does nothing.
+    /// A banner with no ad unit id never loads. A banner made before the last Engine.Reset does nothing.
     /// </summary>
     public sealed class BannerView
     {
@@ -70,25 +46,21 @@ namespace GoogleMobileAds.Api
         private static int generation;
 
         private readonly int born;
+        private readonly string adUnitId;
         private bool loaded, loading, hidden, destroyed, showing;
-
-        public string AdUnitId { get; }
-        public AdSize Size { get; }
-        public AdPosition Position { get; }
-
-        public event EventHandler<EventArgs> OnAdLoaded;
-        public event EventHandler<EventArgs> OnAdFailedToLoad;
 
         static BannerView()
         {
-            Engine.OnReset(Reset);
+            Engine.OnReset(() =>
+            {
+                generation++;
+                last = null;
+            });
         }
 
         public BannerView(string adUnitId, AdSize adSize, AdPosition position)
         {
-            AdUnitId = adUnitId;
-            Size = adSize;
-            Position = position;
+            this.adUnitId = adUnitId;
             born = generation;
             last = this;
         }
@@ -98,22 +70,14 @@ namespace GoogleMobileAds.Api
 
         public void LoadAd(AdRequest request)
         {
-            if (request == null) throw new ArgumentNullException(nameof(request));
             if (destroyed || born != generation || loading) return;
             loading = true;
             Engine.Post(() =>
             {
                 loading = false;
-                if (destroyed || born != generation) return;
-                if (string.IsNullOrEmpty(AdUnitId))
-                {
-                    Debug.Log("Mobile Ads: banner failed to load: no ad unit id");
-                    OnAdFailedToLoad?.Invoke(this, EventArgs.Empty);
-                    return;
-                }
+                if (destroyed || born != generation || string.IsNullOrEmpty(adUnitId)) return;
                 loaded = true;
-                Debug.Log("Mobile Ads: banner loaded (unit " + AdUnitId + ")");
-                OnAdLoaded?.Invoke(this, EventArgs.Empty);
+                Debug.Log("Mobile Ads: banner loaded (unit " + adUnitId + ")");
                 Refresh();
             });
         }
@@ -141,14 +105,7 @@ namespace GoogleMobileAds.Api
             bool now = loaded && !hidden && !destroyed && born == generation;
             if (now == showing) return;
             showing = now;
-            Engine.Show(now ? "ad banner shown (unit " + AdUnitId + ")" : "ad banner hidden");
-        }
-
-        internal static void Reset()
-        {
-            generation++;
-            last = null;
-            MobileAds.Reset();
+            Engine.Show(now ? "ad banner shown (unit " + adUnitId + ")" : "ad banner hidden");
         }
     }
 }

@@ -2,45 +2,32 @@
 // configuration, the platform and its local user's sign-in. Who signs in is a setting (GooglePlayStandIn);
 // the sign-in answers on the frame loop.
 using System;
-using System.Collections.Generic;
 using GooglePlayGames.BasicApi;
 using UnityEngine;
 
 namespace GooglePlayGames.BasicApi
 {
+    /// <summary>Only the email and server auth code requests change what the platform gives.</summary>
     public sealed class PlayGamesClientConfiguration
     {
         public static readonly PlayGamesClientConfiguration DefaultConfiguration = new Builder().Build();
 
-        public IReadOnlyList<string> Scopes { get; private set; }
-        public bool EnableSavedGames { get; private set; }
         public bool IsRequestingAuthCode { get; private set; }
-        public bool IsForcingRefresh { get; private set; }
         public bool IsRequestingEmail { get; private set; }
 
         private PlayGamesClientConfiguration() { }
 
         public sealed class Builder
         {
-            private readonly List<string> scopes = new List<string>();
-            private bool savedGames, authCode, forceRefresh, email;
+            private bool authCode, email;
 
-            public Builder AddOauthScope(string scope)
-            {
-                if (!scopes.Contains(scope)) scopes.Add(scope);
-                return this;
-            }
+            public Builder AddOauthScope(string scope) => this;
 
-            public Builder EnableSavedGames()
-            {
-                savedGames = true;
-                return this;
-            }
+            public Builder EnableSavedGames() => this;
 
             public Builder RequestServerAuthCode(bool forceRefresh)
             {
                 authCode = true;
-                this.forceRefresh = forceRefresh;
                 return this;
             }
 
@@ -50,14 +37,7 @@ namespace GooglePlayGames.BasicApi
                 return this;
             }
 
-            public PlayGamesClientConfiguration Build() => new PlayGamesClientConfiguration
-            {
-                Scopes = scopes.ToArray(),
-                EnableSavedGames = savedGames,
-                IsRequestingAuthCode = authCode,
-                IsForcingRefresh = forceRefresh,
-                IsRequestingEmail = email
-            };
+            public PlayGamesClientConfiguration Build() => new PlayGamesClientConfiguration { IsRequestingAuthCode = authCode, IsRequestingEmail = email };
         }
     }
 }
@@ -103,10 +83,6 @@ namespace GooglePlayGames
         {
             this.platform = platform;
         }
-
-        public bool authenticated => platform.IsAuthenticated();
-        public string id => platform.GetUserId();
-        public string userName => platform.GetUserDisplayName();
 
         public void Authenticate(Action<bool> callback) => platform.Authenticate(callback);
     }

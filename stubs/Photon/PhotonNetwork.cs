@@ -35,14 +35,9 @@ public class AuthenticationValues
     public CustomAuthenticationType AuthType = CustomAuthenticationType.None;
     public string UserId { get; set; }
 
-    public string AuthGetParameters =>
-        string.Join("&", parameters.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value ?? "")));
-
     public void AddAuthParameter(string key, string value) => parameters.Add(new KeyValuePair<string, string>(key, value));
 
     internal string GetParameter(string key) => parameters.Where(p => p.Key == key).Select(p => p.Value).LastOrDefault();
-
-    public override string ToString() => "AuthenticationValues UserId: " + UserId + ", GetParameters: " + AuthGetParameters;
 }
 
 public static class PhotonNetwork

@@ -199,7 +199,6 @@ namespace Photon
             {
                 Engine.SendToAll("OnConnectionFail", DisconnectCause.DisconnectByServerTimeout);
                 if (wasInRoom) Engine.SendToAll("OnLeftRoom");
-                Engine.SendToAll("OnDisconnectedFromPhoton");
             });
         }
 
@@ -276,11 +275,10 @@ namespace Photon
             {
                 if (epoch == e && state == ClientState.Disconnecting) state = ClientState.Disconnected;
                 if (wasInRoom) Engine.SendToAll("OnLeftRoom");
-                Engine.SendToAll("OnDisconnectedFromPhoton");
             });
         }
 
-        /// <summary>Create, join or join-or-create: answered on the next frame with OnCreatedRoom and OnJoinedRoom, or a failure callback.</summary>
+        /// <summary>Create, join or join-or-create: answered on the next frame with OnJoinedRoom, or a failure callback.</summary>
         internal static bool RequestRoom(string operation, string roomName, RoomOptions options, bool mayCreate, bool mayJoin)
         {
             if (state != ClientState.InLobby)
@@ -294,7 +292,6 @@ namespace Photon
             {
                 if (epoch != e || state != ClientState.Joining) return;
                 Room room = roomName == null ? null : FindRoom(roomName);
-                bool created = false;
                 if (room == null && !mayCreate)
                 {
                     Fail("OnPhotonJoinRoomFailed", GameDoesNotExist, "Game does not exist");
@@ -321,13 +318,11 @@ namespace Photon
                     if (options.CustomRoomProperties != null)
                         foreach (KeyValuePair<object, object> pair in options.CustomRoomProperties) props[pair.Key] = pair.Value;
                     room = NewRoom(roomName, props, options.CustomRoomPropertiesForLobby, options.MaxPlayers, options.IsOpen, options.IsVisible, options.PublishUserId);
-                    created = true;
                 }
                 Enter(room, null);
                 LocalRoom = room;
                 state = ClientState.InRoom;
                 epoch++;
-                if (created) Engine.SendToAll("OnCreatedRoom");
                 Engine.SendToAll("OnJoinedRoom");
             });
             return true;
@@ -445,7 +440,6 @@ namespace Photon
         {
             Room room = p.room;
             if (room == null) return;
-            bool wasMaster = room.Master == p;
             room.players.Remove(p);
             p.room = null;
             if (p.IsLocal) p.ID = -1;
@@ -456,12 +450,7 @@ namespace Photon
                 return;
             }
             if (p.IsLocal) return;
-            PhotonPlayer master = room.Master;
-            NotifyLocal(room, () =>
-            {
-                Engine.SendToAll("OnPhotonPlayerDisconnected", p);
-                if (wasMaster) Engine.SendToAll("OnMasterClientSwitched", master);
-            });
+            NotifyLocal(room, () => Engine.SendToAll("OnPhotonPlayerDisconnected", p));
         }
 
         private static void NotifyLocal(Room room, Action callbacks)

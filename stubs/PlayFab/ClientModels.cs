@@ -26,18 +26,11 @@ namespace PlayFab.ClientModels
         public bool GetUserAccountInfo;
     }
 
-    public class GetPlayerCombinedInfoResultPayload
-    {
-        public UserAccountInfo AccountInfo;
-        public Dictionary<string, string> TitleData;
-    }
-
     public class LoginWithPlayFabRequest : PlayFabRequestCommon
     {
         public string TitleId;
         public string Username;
         public string Password;
-        public GetPlayerCombinedInfoRequestParams InfoRequestParameters;
     }
 
     public class LoginWithFacebookRequest : PlayFabRequestCommon
@@ -45,7 +38,6 @@ namespace PlayFab.ClientModels
         public string TitleId;
         public string AccessToken;
         public bool? CreateAccount;
-        public GetPlayerCombinedInfoRequestParams InfoRequestParameters;
     }
 
     public class LoginWithGoogleAccountRequest : PlayFabRequestCommon
@@ -59,10 +51,7 @@ namespace PlayFab.ClientModels
     public class LoginResult : PlayFabResultCommon
     {
         public string PlayFabId;
-        public string SessionTicket;
         public bool NewlyCreated;
-        public DateTime? LastLoginTime;
-        public GetPlayerCombinedInfoResultPayload InfoResultPayload;
     }
 
     public class RegisterPlayFabUserRequest : PlayFabRequestCommon
@@ -73,13 +62,11 @@ namespace PlayFab.ClientModels
         public string Password;
         public string Email;
         public bool? RequireBothUsernameAndEmail;
-        public GetPlayerCombinedInfoRequestParams InfoRequestParameters;
     }
 
     public class RegisterPlayFabUserResult : PlayFabResultCommon
     {
         public string PlayFabId;
-        public string SessionTicket;
         public string Username;
     }
 
@@ -186,7 +173,6 @@ namespace PlayFab.ClientModels
     public class UserDataRecord
     {
         public string Value;
-        public DateTime LastUpdated;
         public UserDataPermission? Permission;
     }
 
@@ -199,20 +185,15 @@ namespace PlayFab.ClientModels
     public class GetUserDataResult : PlayFabResultCommon
     {
         public Dictionary<string, UserDataRecord> Data;
-        public uint DataVersion;
     }
 
     public class UpdateUserDataRequest : PlayFabRequestCommon
     {
         public Dictionary<string, string> Data;
-        public List<string> KeysToRemove;
         public UserDataPermission? Permission;
     }
 
-    public class UpdateUserDataResult : PlayFabResultCommon
-    {
-        public uint DataVersion;
-    }
+    public class UpdateUserDataResult : PlayFabResultCommon { }
 
     #endregion
 
@@ -221,13 +202,7 @@ namespace PlayFab.ClientModels
     public class ItemInstance
     {
         public string ItemId;
-        public string ItemInstanceId;
-        public string ItemClass;
-        public string DisplayName;
         public string CatalogVersion;
-        public DateTime? PurchaseDate;
-        public string UnitCurrency;
-        public uint UnitPrice;
     }
 
     public class GetUserInventoryRequest : PlayFabRequestCommon { }
@@ -246,10 +221,7 @@ namespace PlayFab.ClientModels
         public string VirtualCurrency;
     }
 
-    public class PurchaseItemResult : PlayFabResultCommon
-    {
-        public List<ItemInstance> Items;
-    }
+    public class PurchaseItemResult : PlayFabResultCommon { }
 
     public class AddUserVirtualCurrencyRequest : PlayFabRequestCommon
     {
@@ -259,10 +231,7 @@ namespace PlayFab.ClientModels
 
     public class ModifyUserVirtualCurrencyResult : PlayFabResultCommon
     {
-        public string PlayFabId;
         public string VirtualCurrency;
-        public int BalanceChange;
-        public int Balance;
     }
 
     public class GetStoreItemsRequest : PlayFabRequestCommon
@@ -285,13 +254,11 @@ namespace PlayFab.ClientModels
         /// <summary>"RM" is real money in cents.</summary>
         public Dictionary<string, uint> VirtualCurrencyPrices;
         public object CustomData;
-        public uint? DisplayPosition;
     }
 
     public class StoreMarketingModel
     {
         public string DisplayName;
-        public string Description;
     }
 
     public class ValidateGooglePlayPurchaseRequest : PlayFabRequestCommon
@@ -329,7 +296,6 @@ namespace PlayFab.ClientModels
 
     public class PlayerProfileModel
     {
-        public string PlayerId;
         public string DisplayName;
         public string AvatarUrl;
     }

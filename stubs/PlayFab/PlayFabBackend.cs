@@ -26,8 +26,6 @@ namespace PlayFab.Internal
         public string FacebookId;
         public string GoogleId;
         public DateTime Created;
-        public DateTime? LastLogin;
-        public uint DataVersion;
         public readonly Dictionary<string, int> Currency = new Dictionary<string, int>();
         public readonly List<ItemInstance> Inventory = new List<ItemInstance>();
         public readonly Dictionary<string, UserDataRecord> Data = new Dictionary<string, UserDataRecord>();
@@ -63,8 +61,6 @@ namespace PlayFab.Internal
     internal sealed class CatalogEntry
     {
         public string ItemId;
-        public string ItemClass;
-        public string DisplayName;
         public string CustomData;
         public Dictionary<string, uint> VirtualCurrencyPrices = new Dictionary<string, uint>();
         public Dictionary<string, int> BundledVirtualCurrencies = new Dictionary<string, int>();
@@ -288,30 +284,18 @@ namespace PlayFab.Internal
         }
 
         /// <summary>Adds an instance of the item to the inventory and its bundled currencies to the balances.</summary>
-        private static ItemInstance Grant(Account a, CatalogEntry item, string catalogVersion, string unitCurrency, uint unitPrice)
+        private static void Grant(Account a, CatalogEntry item, string catalogVersion)
         {
-            var instance = new ItemInstance
+            a.Inventory.Add(new ItemInstance
             {
                 ItemId = item.ItemId,
-                ItemInstanceId = NewHexId(),
-                ItemClass = item.ItemClass,
-                DisplayName = item.DisplayName,
-                CatalogVersion = string.IsNullOrEmpty(catalogVersion) ? title.PrimaryCatalogVersion : catalogVersion,
-                PurchaseDate = Now,
-                UnitCurrency = unitCurrency,
-                UnitPrice = unitPrice
-            };
-            a.Inventory.Add(instance);
+                CatalogVersion = string.IsNullOrEmpty(catalogVersion) ? title.PrimaryCatalogVersion : catalogVersion
+            });
             foreach (var c in item.BundledVirtualCurrencies)
                 a.Currency[c.Key] = (a.Currency.TryGetValue(c.Key, out int balance) ? balance : 0) + c.Value;
-            return instance;
         }
 
-        private static ItemInstance Copy(ItemInstance i) => new ItemInstance
-        {
-            ItemId = i.ItemId, ItemInstanceId = i.ItemInstanceId, ItemClass = i.ItemClass, DisplayName = i.DisplayName,
-            CatalogVersion = i.CatalogVersion, PurchaseDate = i.PurchaseDate, UnitCurrency = i.UnitCurrency, UnitPrice = i.UnitPrice
-        };
+        private static ItemInstance Copy(ItemInstance i) => new ItemInstance { ItemId = i.ItemId, CatalogVersion = i.CatalogVersion };
 
         private static UserAccountInfo AccountInfo(Account a, bool own) => new UserAccountInfo
         {
@@ -322,23 +306,10 @@ namespace PlayFab.Internal
             PrivateInfo = new UserPrivateAccountInfo { Email = own ? a.Email : null }
         };
 
-        private static LoginResult SignIn(Account a, bool newlyCreated, GetPlayerCombinedInfoRequestParams info)
+        private static LoginResult SignIn(Account a, bool newlyCreated)
         {
-            DateTime? last = a.LastLogin;
-            a.LastLogin = Now;
             SessionPlayFabId = a.PlayFabId;
-            return new LoginResult
-            {
-                PlayFabId = a.PlayFabId,
-                SessionTicket = a.PlayFabId + "-" + NewHexId() + "-" + NewHexId(),
-                NewlyCreated = newlyCreated,
-                LastLoginTime = last,
-                InfoResultPayload = info == null ? null : new GetPlayerCombinedInfoResultPayload
-                {
-                    AccountInfo = info.GetUserAccountInfo ? AccountInfo(a, true) : null,
-                    TitleData = info.GetTitleData ? new Dictionary<string, string>(title.TitleData) : null
-                }
-            };
+            return new LoginResult { PlayFabId = a.PlayFabId, NewlyCreated = newlyCreated };
         }
 
         private static string TokenUser(string token, string prefix) =>
@@ -364,7 +335,7 @@ namespace PlayFab.Internal
             ThrowIfInvalid(details);
             Account a = accounts.FirstOrDefault(x => Same(x.Username, r.Username));
             if (a == null || a.Password == null || a.Password != r.Password) throw Fail(PlayFabErrorCode.InvalidUsernameOrPassword);
-            return SignIn(a, false, r.InfoRequestParameters);
+            return SignIn(a, false);
         }
 
         internal static RegisterPlayFabUserResult RegisterPlayFabUser(RegisterPlayFabUserRequest r)
@@ -384,8 +355,8 @@ namespace PlayFab.Internal
             a.Email = r.Email;
             a.Password = r.Password;
             a.DisplayName = r.DisplayName;
-            LoginResult login = SignIn(a, true, r.InfoRequestParameters);
-            return new RegisterPlayFabUserResult { PlayFabId = a.PlayFabId, SessionTicket = login.SessionTicket, Username = a.Username };
+            SignIn(a, true);
+            return new RegisterPlayFabUserResult { PlayFabId = a.PlayFabId, Username = a.Username };
         }
 
         internal static LoginResult LoginWithFacebook(LoginWithFacebookRequest r)
@@ -400,7 +371,7 @@ namespace PlayFab.Internal
                 a = NewAccount();
                 a.FacebookId = facebookId;
             }
-            return SignIn(a, created, r.InfoRequestParameters);
+            return SignIn(a, created);
         }
 
         internal static LoginResult LoginWithGoogleAccount(LoginWithGoogleAccountRequest r)
@@ -415,7 +386,7 @@ namespace PlayFab.Internal
                 a = NewAccount();
                 a.GoogleId = googleId;
             }
-            return SignIn(a, created, r.InfoRequestParameters);
+            return SignIn(a, created);
         }
 
         internal static GetPhotonAuthenticationTokenResult GetPhotonAuthenticationToken(Account caller, GetPhotonAuthenticationTokenRequest r)
@@ -485,24 +456,19 @@ namespace PlayFab.Internal
             {
                 Data = a.Data
                     .Where(d => (a == caller || d.Value.Permission == UserDataPermission.Public) && (all || r.Keys.Contains(d.Key)))
-                    .ToDictionary(d => d.Key, d => new UserDataRecord { Value = d.Value.Value, LastUpdated = d.Value.LastUpdated, Permission = d.Value.Permission }),
-                DataVersion = a.DataVersion
+                    .ToDictionary(d => d.Key, d => new UserDataRecord { Value = d.Value.Value, Permission = d.Value.Permission })
             };
         }
 
         internal static UpdateUserDataResult UpdateUserData(Account caller, UpdateUserDataRequest r)
         {
-            if (r.Data == null && r.KeysToRemove == null) throw Invalid("Data", "Either Data or KeysToRemove is required.");
-            if (r.Data != null)
-                foreach (var d in r.Data)
-                {
-                    if (d.Value == null) caller.Data.Remove(d.Key);
-                    else caller.Data[d.Key] = new UserDataRecord { Value = d.Value, LastUpdated = Now, Permission = r.Permission ?? UserDataPermission.Private };
-                }
-            if (r.KeysToRemove != null)
-                foreach (string key in r.KeysToRemove) caller.Data.Remove(key);
-            caller.DataVersion++;
-            return new UpdateUserDataResult { DataVersion = caller.DataVersion };
+            if (r.Data == null) throw Invalid("Data", "The Data field is required.");
+            foreach (var d in r.Data)
+            {
+                if (d.Value == null) caller.Data.Remove(d.Key);
+                else caller.Data[d.Key] = new UserDataRecord { Value = d.Value, Permission = r.Permission ?? UserDataPermission.Private };
+            }
+            return new UpdateUserDataResult();
         }
 
         #endregion
@@ -523,8 +489,8 @@ namespace PlayFab.Internal
             int balance = caller.Currency.TryGetValue(r.VirtualCurrency, out int b) ? b : 0;
             if (balance < price) throw Fail(PlayFabErrorCode.InsufficientFunds);
             caller.Currency[r.VirtualCurrency] = balance - (int)price;
-            ItemInstance instance = Grant(caller, item, r.CatalogVersion, r.VirtualCurrency, price);
-            return new PurchaseItemResult { Items = new List<ItemInstance> { Copy(instance) } };
+            Grant(caller, item, r.CatalogVersion);
+            return new PurchaseItemResult();
         }
 
         internal static ModifyUserVirtualCurrencyResult AddUserVirtualCurrency(Account caller, AddUserVirtualCurrencyRequest r)
@@ -533,7 +499,7 @@ namespace PlayFab.Internal
             if (r.Amount < 0) throw Invalid("Amount", "Amount must not be negative.");
             int balance = (caller.Currency.TryGetValue(r.VirtualCurrency, out int b) ? b : 0) + r.Amount;
             caller.Currency[r.VirtualCurrency] = balance;
-            return new ModifyUserVirtualCurrencyResult { PlayFabId = caller.PlayFabId, VirtualCurrency = r.VirtualCurrency, BalanceChange = r.Amount, Balance = balance };
+            return new ModifyUserVirtualCurrencyResult { VirtualCurrency = r.VirtualCurrency };
         }
 
         internal static GetStoreItemsResult GetStoreItems(GetStoreItemsRequest r)
@@ -545,13 +511,12 @@ namespace PlayFab.Internal
             {
                 StoreId = store.StoreId,
                 CatalogVersion = store.CatalogVersion,
-                MarketingData = store.MarketingData == null ? null : new StoreMarketingModel { DisplayName = store.MarketingData.DisplayName, Description = store.MarketingData.Description },
-                Store = items.Select((item, i) => new StoreItem
+                MarketingData = store.MarketingData,
+                Store = items.Select(item => new StoreItem
                 {
                     ItemId = item.ItemId,
                     VirtualCurrencyPrices = new Dictionary<string, uint>(item.VirtualCurrencyPrices),
-                    CustomData = item.CustomData,
-                    DisplayPosition = (uint)i
+                    CustomData = item.CustomData
                 }).ToList()
             };
         }
@@ -573,7 +538,7 @@ namespace PlayFab.Internal
             if (usedPurchaseTokens.Contains(token)) throw Fail(PlayFabErrorCode.ReceiptAlreadyUsed);
             CatalogEntry item = CatalogItem(null, productId) ?? throw Fail(PlayFabErrorCode.ItemNotFound);
             usedPurchaseTokens.Add(token);
-            Grant(caller, item, null, r.CurrencyCode, r.PurchasePrice ?? 0);
+            Grant(caller, item, null);
             return new ValidateGooglePlayPurchaseResult();
         }
 
@@ -624,7 +589,6 @@ namespace PlayFab.Internal
             StatValue = a.Statistics.TryGetValue(statistic, out int v) ? v : 0,
             Profile = new PlayerProfileModel
             {
-                PlayerId = a.PlayFabId,
                 DisplayName = constraints == null || constraints.ShowDisplayName ? a.DisplayName : null,
                 AvatarUrl = constraints != null && constraints.ShowAvatarUrl ? a.AvatarUrl : null
             }

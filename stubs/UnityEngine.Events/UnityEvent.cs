@@ -16,8 +16,6 @@ namespace UnityEngine.Events
         private List<(Object target, Action<Object, object[]> call)> persistent = new List<(Object, Action<Object, object[]>)>();
         protected List<Delegate> runtime = new List<Delegate>();
 
-        public int GetPersistentEventCount() => persistent.Count;
-
         /// <summary>Removes the listeners added at run time; the persistent ones stay, as in Unity.</summary>
         public void RemoveAllListeners() => runtime.Clear();
 
@@ -43,7 +41,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => runtime.Add(call);
-        public void RemoveListener(UnityAction call) => runtime.Remove(call);
         public void AddPersistentListener<T>(T target, Action<T> call) where T : Object => AddPersistent(target, (t, a) => call((T)t));
         public void Invoke() => InvokeAll(new object[0], d => ((UnityAction)d)());
     }
@@ -52,7 +49,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => runtime.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => runtime.Remove(call);
         public void AddPersistentListener<T>(T target, Action<T, T0> call) where T : Object => AddPersistent(target, (t, a) => call((T)t, (T0)a[0]));
         public void Invoke(T0 arg0) => InvokeAll(new object[] { arg0 }, d => ((UnityAction<T0>)d)(arg0));
     }
@@ -61,7 +57,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) => runtime.Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => runtime.Remove(call);
         public void AddPersistentListener<T>(T target, Action<T, T0, T1> call) where T : Object => AddPersistent(target, (t, a) => call((T)t, (T0)a[0], (T1)a[1]));
         public void Invoke(T0 arg0, T1 arg1) => InvokeAll(new object[] { arg0, arg1 }, d => ((UnityAction<T0, T1>)d)(arg0, arg1));
     }

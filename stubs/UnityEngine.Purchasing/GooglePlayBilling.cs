@@ -105,7 +105,7 @@ namespace UnityEngine.Purchasing
             string payload = new JObject { ["json"] = json, ["signature"] = GooglePlaySigning.Sign(json) }.ToString(Formatting.None);
             string receipt = new JObject { ["Store"] = "GooglePlay", ["TransactionID"] = token, ["Payload"] = payload }.ToString(Formatting.None);
             string priceString = price.ToString("0.00", CultureInfo.InvariantCulture) + " " + currency;
-            var product = new Product(definition, new ProductMetadata(priceString, definition.id, "", currency, price), true)
+            var product = new Product(definition, new ProductMetadata(priceString, currency, price))
             {
                 receipt = receipt,
                 transactionID = token
@@ -122,7 +122,7 @@ namespace UnityEngine.Purchasing
             public StoreController(IStoreListener listener, List<ProductDefinition> definitions)
             {
                 this.listener = listener;
-                products = definitions.ToDictionary(d => d.id, d => new Product(d, new ProductMetadata("", d.id, "", "", 0m), true));
+                products = definitions.ToDictionary(d => d.id, d => new Product(d, new ProductMetadata("", "", 0m)));
             }
 
             /// <summary>
@@ -133,7 +133,7 @@ namespace UnityEngine.Purchasing
             {
                 if (productId == null || !products.TryGetValue(productId, out Product product))
                 {
-                    var unknown = new Product(new ProductDefinition(productId, ProductType.Consumable), new ProductMetadata("", productId, "", "", 0m), false);
+                    var unknown = new Product(new ProductDefinition(productId, ProductType.Consumable), new ProductMetadata("", "", 0m));
                     Failed(unknown, PurchaseFailureReason.ProductUnavailable);
                     return;
                 }

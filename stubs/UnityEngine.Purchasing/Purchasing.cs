@@ -43,31 +43,23 @@ namespace UnityEngine.Purchasing
     {
         public string id { get; }
         public string storeSpecificId { get; }
-        public ProductType type { get; }
 
-        public ProductDefinition(string id, string storeSpecificId, ProductType type)
+        public ProductDefinition(string id, ProductType type)
         {
             this.id = id;
-            this.storeSpecificId = storeSpecificId;
-            this.type = type;
+            storeSpecificId = id;
         }
-
-        public ProductDefinition(string id, ProductType type) : this(id, id, type) { }
     }
 
     public class ProductMetadata
     {
         public string localizedPriceString { get; }
-        public string localizedTitle { get; }
-        public string localizedDescription { get; }
         public string isoCurrencyCode { get; }
         public decimal localizedPrice { get; }
 
-        public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice)
+        public ProductMetadata(string priceString, string currencyCode, decimal localizedPrice)
         {
             localizedPriceString = priceString;
-            localizedTitle = title;
-            localizedDescription = description;
             isoCurrencyCode = currencyCode;
             this.localizedPrice = localizedPrice;
         }
@@ -76,17 +68,14 @@ namespace UnityEngine.Purchasing
     public class Product
     {
         public ProductDefinition definition { get; }
-        public ProductMetadata metadata { get; internal set; }
-        public bool availableToPurchase { get; internal set; }
+        public ProductMetadata metadata { get; }
         public string receipt { get; internal set; }
         public string transactionID { get; internal set; }
-        public bool hasReceipt => !string.IsNullOrEmpty(receipt);
 
-        internal Product(ProductDefinition definition, ProductMetadata metadata, bool availableToPurchase)
+        internal Product(ProductDefinition definition, ProductMetadata metadata)
         {
             this.definition = definition;
             this.metadata = metadata;
-            this.availableToPurchase = availableToPurchase;
         }
     }
 

@@ -2,16 +2,9 @@
 // everything not kept by DontDestroyOnLoad goes and the scene's builder, registered by the host, runs.
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name;
-        public int buildIndex;
-    }
-
     public static class SceneManager
     {
         public static void LoadScene(string sceneName) => Engine.LoadScene(sceneName);
         public static void LoadScene(int sceneBuildIndex) => Engine.LoadScene(sceneBuildIndex);
-        public static Scene GetActiveScene() => new Scene { name = Engine.ActiveScene, buildIndex = Engine.ActiveSceneIndex };
     }
 }

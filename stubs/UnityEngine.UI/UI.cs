@@ -14,7 +14,6 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         private string m_Text = "";
-        public int fontSize = 14;
 
         public string text { get => m_Text; set => m_Text = value ?? ""; }
     }
@@ -22,7 +21,6 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite;
-        public float fillAmount = 1f;
     }
 
     public class Selectable : Behaviour
@@ -99,12 +97,9 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
-
         private string m_Text = "";
         public Graphic placeholder;
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SubmitEvent onEndEdit = new SubmitEvent();
 
         public string text
         {

@@ -20,7 +20,6 @@ namespace UnityEngine
         public static long ClockMs { get; private set; }
         public static int FrameCount { get; private set; }
         public static string ActiveScene { get; private set; } = "";
-        public static int ActiveSceneIndex { get; private set; } = -1;
 
         /// <summary>What a player sees.</summary>
         public static TextWriter Out = Console.Out;
@@ -64,7 +63,7 @@ namespace UnityEngine
             objects.Clear(); behaviours.Clear(); pendingDestroy.Clear(); coroutines.Clear();
             invokes.Clear(); posted.Clear(); tickers.Clear(); Errors.Clear();
             pendingScene = null; building = 0; ClockMs = 0; FrameCount = 0;
-            ActiveScene = ""; ActiveSceneIndex = -1;
+            ActiveScene = "";
             Input.Clear();
             foreach (Action handler in resetHandlers.ToList()) handler();
         }
@@ -345,8 +344,6 @@ namespace UnityEngine
 
         internal static void LoadScene(object scene) => pendingScene = scene;
 
-        public static string SceneName(int index) => scenes.TryGetValue(index, out var s) ? s.name : null;
-
         /// <summary>Loads a scene at once, as the start does for the first one.</summary>
         public static void LoadNow(object scene)
         {
@@ -356,7 +353,6 @@ namespace UnityEngine
                 if (entry.Count == 0) throw new ArgumentException("Scene '" + scene + "' couldn't be loaded because it has not been added to the build settings");
                 foreach (GameObject go in objects.Where(o => !o.destroyed && o.transform.parent is null && !o.keptOnLoad).ToList())
                     DestroyNow(go);
-                ActiveSceneIndex = entry[0].Key;
                 ActiveScene = entry[0].Value.name;
                 Show("-- scene " + ActiveScene + " --");
                 BeginBuild();
@@ -485,7 +481,7 @@ namespace UnityEngine
             to.eulerAngles = from.eulerAngles;
             if (from is RectTransform rf && to is RectTransform rt)
             {
-                rt.offsetMin = rf.offsetMin; rt.offsetMax = rf.offsetMax; rt.sizeDelta = rf.sizeDelta;
+                rt.offsetMin = rf.offsetMin; rt.sizeDelta = rf.sizeDelta;
             }
             if (parent != null) { to.parentTransform = parent; parent.children.Add(to); }
             map[source] = copy;

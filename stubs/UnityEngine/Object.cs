@@ -69,7 +69,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public bool activeSelf => activeFlag;
         public bool activeInHierarchy => activeFlag && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -111,7 +110,6 @@ namespace UnityEngine
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
-        public bool CompareTag(string t) => go.tag == t;
     }
 
     public class Behaviour : Component
@@ -137,7 +135,7 @@ namespace UnityEngine
         public static void print(object message) => Debug.Log(message);
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
@@ -158,7 +156,6 @@ namespace UnityEngine
         }
 
         public Vector3 eulerAngles { get => euler; set => euler = value; }
-        public Vector3 localEulerAngles { get => euler; set => euler = value; }
         public Quaternion rotation { get => Quaternion.Euler(euler); set => euler = value.eulerAngles; }
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
@@ -174,10 +171,7 @@ namespace UnityEngine
             Engine.ActivationChanged(gameObject, wasActive);
         }
 
-        public int GetSiblingIndex() => parentTransform?.children.IndexOf(this) ?? 0;
         public Transform Find(string childName) => children.FirstOrDefault(c => c.name == childName);
-
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         internal IEnumerable<Transform> SelfAndDescendants()
         {
@@ -191,7 +185,6 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public Vector2 offsetMin;
-        public Vector2 offsetMax;
         public Vector2 sizeDelta = new Vector2(100, 100);
 
         public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);

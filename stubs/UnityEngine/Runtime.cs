@@ -36,9 +36,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float timeScale = 1f;
-        public static float time => Engine.ClockMs / 1000f;
-        public static float realtimeSinceStartup => Engine.ClockMs / 1000f;
-        public static float deltaTime => Engine.FrameMs / 1000f;
     }
 
     public static class SleepTimeout
@@ -50,8 +47,6 @@ namespace UnityEngine
     public static class Screen
     {
         public static int sleepTimeout = SleepTimeout.SystemSetting;
-        public static int width => 1920;
-        public static int height => 1080;
     }
 
     /// <summary>Kept in a JSON file whose path is a setting (FilePath), so a later launch sees what was saved.</summary>
@@ -80,7 +75,6 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out object v) && (v is long || v is int) ? Convert.ToInt32(v) : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void SetInt(string key, int value) { Values[key] = (long)value; Save(); }
         public static void SetString(string key, string value) { Values[key] = value; Save(); }
         public static void DeleteAll() { Values.Clear(); Save(); }
@@ -103,8 +97,6 @@ namespace UnityEngine
             if (tapped) { tapped = false; tapThisFrame = true; }
             return buttonName == "Fire1" && tapThisFrame;
         }
-
-        public static bool GetMouseButtonDown(int button) => button == 0 && GetButtonDown("Fire1");
 
         internal static void EndFrame() { tapThisFrame = false; tapped = false; }
         internal static void Clear() { EndFrame(); mousePosition = Vector3.zero; }
