@@ -240,7 +240,7 @@ namespace UnityEngine
         {
             if (clip == null) return;
             playingUntilMs = Engine.ClockMs + (long)(clip.length * 1000);
-            Engine.Show("sound: " + clip.name);
+            if (AudioListener.volume > 0) Engine.Show("sound: " + clip.name);
         }
     }
 
