@@ -109,7 +109,7 @@ namespace Host
             throw new HostException("no object named " + name);
         }
 
-        /// <summary>Active, and under no hidden panel.</summary>
+        /// <summary>Active, under no hidden panel, and drawn over by no shown full-screen panel.</summary>
         public static bool IsVisible(GameObject go)
         {
             if (!go.activeInHierarchy) return false;
@@ -117,8 +117,22 @@ namespace Host
             {
                 UIElement panel = t.GetComponent<UIElement>();
                 if (panel != null && !panel.isVisible) return false;
+                if (t.parent != null && DrawnOver(t)) return false;
             }
             return true;
+        }
+
+        /// <summary>The engine draws later siblings on top, so a later full-screen panel that is shown hides t.</summary>
+        private static bool DrawnOver(Transform t)
+        {
+            bool later = false;
+            for (int i = 0; i < t.parent.childCount; i++)
+            {
+                Transform sibling = t.parent.GetChild(i);
+                if (later && sibling.gameObject.activeSelf && sibling.GetComponent<Ui.FullScreen>() != null && sibling.GetComponent<UIElement>().isVisible) return true;
+                later |= sibling == t;
+            }
+            return false;
         }
 
         private static T Field<T>(string name) where T : Component

@@ -21,13 +21,17 @@ namespace Host
 
         public static T Script<T>(string name, Transform parent = null) where T : Component => Obj(name, parent).AddComponent<T>();
 
-        /// <summary>A panel (DoozyUI element), shown or hidden at the start.</summary>
-        public static UIElement Panel(string name, Transform parent = null, bool visible = true)
+        /// <summary>A panel (DoozyUI element), shown or hidden at the start; a full-screen one hides what is drawn before it.</summary>
+        public static UIElement Panel(string name, Transform parent = null, bool visible = true, bool fullScreen = false)
         {
             var panel = Script<UIElement>(name, parent);
             panel.isVisible = visible;
+            if (fullScreen) panel.gameObject.AddComponent<FullScreen>();
             return panel;
         }
+
+        /// <summary>Marks a panel whose opaque background fills the screen.</summary>
+        public class FullScreen : MonoBehaviour { }
 
         public static Text Text(string name, Transform parent, string text = "")
         {

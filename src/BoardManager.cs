@@ -693,6 +693,10 @@ public class BoardManager : MonoBehaviour
                 lastCapturedChessman = ch;
             }
 
+            // An illegal move returns here, before the en passant and promotion steps below change
+            // anything, and the selection is left as it is.
+            if (!IsLegalMove(x, y)) return;
+
             // En passant is available for one reply only, so the target is cleared before it may
             // be set again below.
             EnPassantMove[0] = -1;
@@ -744,10 +748,6 @@ public class BoardManager : MonoBehaviour
                     EnPassantMove[1] = y + 1;
                 }
             }
-
-            // An illegal move returns here after the en passant and promotion steps above have
-            // already run, and the selection is left as it is.
-            if (!IsLegalMove(x, y)) return;
 
             if (isMultiplayerGame)
             {

@@ -233,7 +233,7 @@ public class NetworkManager : MonoBehaviour
         }, delegate
         {
             // on Cancel Btn click
-            SceneController.Instance.ChangeScene("01_LoginScene");
+            gameObject.AddComponent<LogoutManager>().Logout();
 
         });
 
@@ -254,7 +254,7 @@ public class NetworkManager : MonoBehaviour
         }, delegate
         {
             // on Cancel Btn click
-            SceneController.Instance.ChangeScene("01_LoginScene");
+            gameObject.AddComponent<LogoutManager>().Logout();
 
         });
 

@@ -124,9 +124,11 @@ namespace Tests
         public void EnPassantOnlyRightAfterTheDoubleStep()
         {
             EnterGameAsGuest();
-            Play("e2e4 b7b5 e4e5 f7f5 h2h3 d7d5");
+            Play("e2e4 b7b5 e4e5 b8c6 a2a3 c6d4 g2g3 f7f5 h2h3 d7d5");
+            Run("square 4 0", "square 4 1");   // Ke2 refused first: the knight covers e2
+            Assert.Equal("RNBQKBNR", Rank(1));
 
-            Run("square 4 4");
+            Run("square 4 4", "square 4 4");   // the first tap drops the king
             Assert.Contains("d6", Highlights());
             Assert.DoesNotContain("f6", Highlights());   // f7-f5 was a move ago
             Run("square 5 5");
@@ -137,9 +139,9 @@ namespace Tests
             Assert.Equal("...P....", Rank(6));
 
             Play("b5b4 c2c4 b4c3");   // and black's, by RPC
-            Assert.Equal("........", Rank(4));
-            Assert.Equal("..p....P", Rank(3));
-            Assert.Equal("e2-e4 b7-b5 e4-e5 f7-f5 h2-h3 d7-d5 e5Xd6 b5-b4 c2-c4 b4Xc3", History());
+            Assert.Equal("...n....", Rank(4));
+            Assert.Equal("P.p...PP", Rank(3));
+            Assert.Equal("e2-e4 b7-b5 e4-e5 knb8-c6 a2-a3 knc6-d4 g2-g3 f7-f5 h2-h3 d7-d5 e5Xd6 b5-b4 c2-c4 b4Xc3", History());
             NoScriptErrors();
         }
 

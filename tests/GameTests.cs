@@ -218,6 +218,9 @@ namespace Tests
 
             Run("drop", "wait 0.2", "click PromptCancelBtn", "wait 0.5");
             Assert.Equal("01_LoginScene", Engine.ActiveScene);
+            Run("type LoginUserName knightrider", "type LoginPassword knightrider1", "click LoginBtn", "wait 3");
+            Assert.Equal("02_MainScene", Engine.ActiveScene);
+            NoScriptErrors();
         }
 
         [Fact]

@@ -53,7 +53,7 @@ namespace Tests
 
             Run("click JoinBtn", "wait 1");
             Assert.True(Visible("Room"));
-            Assert.False(Visible("Lobby"));
+            Assert.False(Visible("Lobby") || Visible("MiddleScrollMenu") || Visible("Shop"));   // the room screen alone
             Assert.Equal(("BobRoom", "10", "∞", "02:05"), (Text("RoomName"), Text("RoomTokens"), Text("RoomBets"), Text("RoomTimePerTurn")));
             Assert.Equal(("Bob", "KnightRider", "Ready"), (Text("Player1Name"), Text("Player2Name"), Text("StartOrReadyTxt")));
             NoScriptErrors();
@@ -203,7 +203,7 @@ namespace Tests
 
             Run("click LeaveRoomBtn", "wait 1.5");
             Assert.Null(PhotonNetwork.room);
-            Assert.True(Visible("Lobby") && Visible("MiddleScrollMenu"));
+            Assert.True(Visible("Lobby") && Visible("MiddleScrollMenu") && Visible("Shop"));
             Assert.False(Visible("Room"));
             NoScriptErrors();
         }

@@ -17,7 +17,7 @@ namespace Host
 
         /// <summary>
         /// 02_MainScene: the top bar, the middle scroll menu and its pages (shop, lobby, tournament,
-        /// settings), the room screen and the popups.
+        /// settings), the room screen drawn over them all, and the popups.
         /// </summary>
         private static void MainScene()
         {
@@ -59,10 +59,10 @@ namespace Host
             }
 
             LobbyPage(canvas, refs, rooms, ads);
-            RoomScreen(canvas, refs, rooms, ads, main);
             TournamentPage(canvas, refs);
             ShopPage(canvas, prefabs, refs, toggles);
             SettingsPage(canvas, refs, main, toggles);
+            RoomScreen(canvas, refs, rooms, ads, main);
 
             refs.LoadingUi = Ui.Panel("Loading", canvas);
             Ui.Label("LoadingTxt", refs.LoadingUi.transform, "loading");
@@ -110,8 +110,8 @@ namespace Host
 
         private static void RoomScreen(Transform canvas, MainSceneReferenceManager refs, RoomUtilityManager rooms, AdsController ads, MainSceneManager main)
         {
+            refs.roomScene = Ui.Panel("Room", canvas, false, true);
             refs.roomTopMenuScene = Ui.Panel("RoomTopMenu", canvas, false);
-            refs.roomScene = Ui.Panel("Room", canvas, false);
             Transform room = refs.roomScene.transform;
             refs.roomId = Ui.Text("RoomId", room);
             refs.roomName = Ui.Text("RoomName", room);

@@ -8,8 +8,6 @@ namespace Firebase
     {
         public static FirebaseApp DefaultInstance { get; } = new FirebaseApp();
 
-        public string Name => "[DEFAULT]";
-
         private FirebaseApp() { }
     }
 

@@ -145,14 +145,13 @@ namespace Photon
             if (!LocalViews().Any(v => HasRpc(v.gameObject, methodName, args)))
                 throw new ArgumentException("No script on a local PhotonView has a [PunRPC] method '" + methodName + "' taking (" + TypeList(args) + ").");
             PhotonPlayer sender = c.Player;
-            double time = Engine.ClockMs / 1000.0;
             int e = epoch;
             Engine.Post(() =>
             {
                 if (epoch != e || LocalRoom != room) return;
                 bool ran = false;
                 foreach (PhotonView view in LocalViews())
-                    ran |= RunHere(view, methodName, args, sender, time);
+                    ran |= RunHere(view, methodName, args, sender);
                 if (!ran) Debug.LogError("No PhotonView here has a [PunRPC] method \"" + methodName + "\" taking (" + TypeList(args) + ").");
             });
         }
@@ -493,10 +492,9 @@ namespace Photon
                 Debug.LogWarning("RPC \"" + methodName + "\" was not sent: RPCs are sent only in a room.");
                 return;
             }
-            double time = Engine.ClockMs / 1000.0;
             if (player != null)
             {
-                if (player.IsLocal) RunOrReport(view, methodName, args, time);
+                if (player.IsLocal) RunOrReport(view, methodName, args);
                 else GoOut(methodName, string.IsNullOrEmpty(player.NickName) ? player.UserId ?? "#" + player.ID : player.NickName, args);
                 return;
             }
@@ -505,7 +503,7 @@ namespace Photon
                 case PhotonTargets.All:
                 case PhotonTargets.AllBuffered:
                     GoOut(methodName, target.Value.ToString(), args);
-                    RunOrReport(view, methodName, args, time);
+                    RunOrReport(view, methodName, args);
                     break;
                 case PhotonTargets.AllViaServer:
                 case PhotonTargets.AllBufferedViaServer:
@@ -513,11 +511,11 @@ namespace Photon
                     int e = epoch;
                     Engine.Post(() =>
                     {
-                        if (epoch == e && LocalRoom == room && view != null) RunOrReport(view, methodName, args, time);
+                        if (epoch == e && LocalRoom == room && view != null) RunOrReport(view, methodName, args);
                     });
                     break;
                 case PhotonTargets.MasterClient:
-                    if (room.Master == Local) RunOrReport(view, methodName, args, time);
+                    if (room.Master == Local) RunOrReport(view, methodName, args);
                     else GoOut(methodName, target.Value.ToString(), args);
                     break;
                 default:
@@ -533,14 +531,14 @@ namespace Photon
             Engine.Show(line);
         }
 
-        private static void RunOrReport(PhotonView view, string methodName, object[] args, double time)
+        private static void RunOrReport(PhotonView view, string methodName, object[] args)
         {
-            if (!RunHere(view, methodName, args, Local, time))
+            if (!RunHere(view, methodName, args, Local))
                 Debug.LogError("PhotonView " + view.viewID + " (" + view.name + ") has no [PunRPC] method \"" + methodName + "\" taking (" + TypeList(args) + ").");
         }
 
         /// <summary>Runs the RPC on every script of the view's GameObject that has it; a last PhotonMessageInfo parameter gets the sender.</summary>
-        private static bool RunHere(PhotonView view, string methodName, object[] args, PhotonPlayer sender, double time)
+        private static bool RunHere(PhotonView view, string methodName, object[] args, PhotonPlayer sender)
         {
             bool ran = false;
             foreach (MonoBehaviour mb in view.gameObject.GetComponents<MonoBehaviour>())
@@ -548,7 +546,7 @@ namespace Photon
                 MethodInfo m = RpcMethods(mb.GetType(), methodName).FirstOrDefault(x => Fits(x, args, out _));
                 if (m == null) continue;
                 Fits(m, args, out bool wantsInfo);
-                object[] callArgs = wantsInfo ? args.Append(new PhotonMessageInfo(sender, time, view)).ToArray() : args;
+                object[] callArgs = wantsInfo ? args.Append(new PhotonMessageInfo(sender)).ToArray() : args;
                 ran = true;
                 try { m.Invoke(mb, callArgs); }
                 catch (Exception e) { Engine.ReportException(e); }

@@ -21,32 +21,21 @@ public class PunRPC : Attribute { }
 public struct PhotonMessageInfo
 {
     public readonly PhotonPlayer sender;
-    public readonly PhotonView photonView;
-    public readonly double timestamp;
 
-    internal PhotonMessageInfo(PhotonPlayer sender, double timestamp, PhotonView view)
+    internal PhotonMessageInfo(PhotonPlayer sender)
     {
         this.sender = sender;
-        this.timestamp = timestamp;
-        photonView = view;
     }
-
-    public override string ToString() => "[PhotonMessageInfo: Sender='" + sender + "' Timestamp=" + timestamp + "]";
 }
 
 public class PhotonView : MonoBehaviour
 {
     private int id;
 
-    /// <summary>Given by the scene; a view left at 0 gets the next free number when it wakes.</summary>
-    public int viewID
-    {
-        get => id;
-        set => id = value;
-    }
+    /// <summary>The next free number, given when the view wakes.</summary>
+    public int viewID => id;
 
     public static PhotonView Get(Component component) => component == null ? null : component.GetComponent<PhotonView>();
-    public static PhotonView Get(GameObject gameObj) => gameObj == null ? null : gameObj.GetComponent<PhotonView>();
 
     private void Awake()
     {

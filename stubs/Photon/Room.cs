@@ -113,8 +113,6 @@ public class RoomOptions
 public class TypedLobby
 {
     public static readonly TypedLobby Default = new TypedLobby();
-
-    public string Name = "";
 }
 
 /// <summary>A player in a room. The local player keeps one object; another player gets a new one each time it joins a room.</summary>

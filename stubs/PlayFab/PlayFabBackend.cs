@@ -318,10 +318,6 @@ namespace PlayFab.Internal
         internal static string PhotonToken(string photonAppId, string playFabId) =>
             Convert.ToHexString(HMACSHA256.HashData(photonKey, Encoding.UTF8.GetBytes(photonAppId + "\n" + playFabId)));
 
-        /// <summary>For the Photon stand-in: whether a custom-auth token is the one issued to that player for that app.</summary>
-        internal static bool IsPhotonTokenValid(string photonAppId, string playFabId, string token) =>
-            token != null && playFabId != null && token == PhotonToken(photonAppId, playFabId);
-
         #endregion
 
         #region Sign-in
