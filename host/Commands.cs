@@ -13,7 +13,7 @@ namespace Host
     /// The commands for what is not the local player: who the Facebook and Google stand-ins sign in,
     /// the other players (a PlayFab account made when first named, and a Photon client), writes to the
     /// online database as another user would (and reads of it), the PlayFab server's time (UTC, or "now"),
-    /// the title data and the local connection (and its ping).
+    /// the title data, the PlayFab calls that fail as if its service were down, and the local connection (and its ping).
     /// </summary>
     public static class Commands
     {
@@ -41,6 +41,7 @@ namespace Host
                 : DateTime.SpecifyKind(DateTime.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture), DateTimeKind.Utc));
             session.AddCommand("ping", (a, line) => PhotonServer.Ping = int.Parse(Session.Arg(a, 1)));
             session.AddCommand("title-data", (a, line) => PlayFabServer.SetTitleData(Session.Arg(a, 1), Session.Arg(a, 2)));
+            session.AddCommand("playfab-down", (a, line) => PlayFabServer.Unreachable(a.Skip(1).ToArray()));
         }
 
         /// <summary>The PlayFab id of another player, with its PlayFab account and Photon client made when first named.</summary>
@@ -60,7 +61,7 @@ namespace Host
                     var properties = new Hashtable
                     {
                         ["RT"] = "Lobby", ["RN"] = Session.Arg(a, 3), ["TN"] = int.Parse(Session.Arg(a, 4)),
-                        ["BN"] = int.Parse(Session.Arg(a, 5)), ["TPT"] = int.Parse(Session.Arg(a, 6)), ["PW"] = a.Length > 7 ? a[7] : "null",
+                        ["BN"] = int.Parse(Session.Arg(a, 5)), ["TPT"] = int.Parse(Session.Arg(a, 6)), ["PW"] = a.Length > 7 ? NetworkManager.HashRoomPassword(Session.Arg(a, 3), a[7]) : "null",
                     };
                     string room = null;
                     Guard(() => room = PhotonServer.CreateRoom(id, null, properties, new[] { "RT", "RN", "TN", "BN", "TPT", "PW" }, 2, true));

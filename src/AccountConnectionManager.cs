@@ -358,7 +358,7 @@ public class AccountConnectionManager : MonoBehaviour
 
     /// <summary>
     /// Every successful login ends here. Photon is opened only after account info arrives; if it
-    /// fails, the error is only logged and the loading panel stays visible.
+    /// fails, the error is shown as a failed login is.
     /// </summary>
     void GetUserAccountInfo()
     {
@@ -374,6 +374,7 @@ public class AccountConnectionManager : MonoBehaviour
             (PlayFabError userAccountInfoError) =>
             {
                 Debug.Log(userAccountInfoError);
+                OnPlayFabLoginError(userAccountInfoError);
             }
             );
     }

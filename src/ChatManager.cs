@@ -66,7 +66,7 @@ public class ChatManager : MonoBehaviour
     {
         chatBox.text = chatBox.text +
             "\n<Color='red'><B>System</B> :</Color>" +
-            "<Color='" + color.ToString() + "'>" + msg + "</Color>";
+            "<Color='#" + ColorUtility.ToHtmlStringRGBA(color) + "'>" + msg + "</Color>";
     }
 
 
@@ -79,7 +79,7 @@ public class ChatManager : MonoBehaviour
 
         chatBox.text = chatBox.text +
             "\n<Color='blue'><B>Debug (" + System.DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + ")</B> :</Color>" +
-            "<Color='" + color.ToString() + "'>" + msg + "</Color>";
+            "<Color='#" + ColorUtility.ToHtmlStringRGBA(color) + "'>" + msg + "</Color>";
     }
 
     public void SendMsgUsingPhotonRPC()

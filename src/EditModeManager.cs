@@ -35,7 +35,7 @@ public class EditModeManager : MonoBehaviour {
     }
 
     private void SelectSquareAndSpawnPiece (int x, int y) {
-        if (ChessBoardSquares[x, y] == null) {
+        if (ChessBoardSquares[x, y] != null) {
             selectedSquare = ChessBoardSquares[x, y];
         } else {
             selectedSquare = null;

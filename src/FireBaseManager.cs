@@ -5,6 +5,7 @@ using Firebase;
 using Firebase.Auth;
 using System;
 using Firebase.Database;
+using Firebase.Extensions;
 using Newtonsoft.Json;
 using PlayFab.ClientModels;
 using PlayFab;
@@ -83,7 +84,9 @@ public class FireBaseManager : MonoBehaviour
         FirebaseDatabase.DefaultInstance
                 .GetReference(ref_jokeputChild).ValueChanged -= HandleGameJokePutValueChanged;
         RemoveGameTournamentStateValueChangeListener();
-        dataBaseReference.Child(ref_onlineUsers).Child(AccountConnectionManager.Instance.playFabUser.AccountInfo.PlayFabId).ValueChanged -= ListenForOnlineStateChangeOfThisUser;
+        // A copy destroyed in Awake, or one destroyed before the sign-in, has no database reference.
+        if (dataBaseReference != null)
+            dataBaseReference.Child(ref_onlineUsers).Child(AccountConnectionManager.Instance.playFabUser.AccountInfo.PlayFabId).ValueChanged -= ListenForOnlineStateChangeOfThisUser;
     }
     public void InitializeFirebase()
     {
@@ -204,7 +207,7 @@ public class FireBaseManager : MonoBehaviour
     }
     void CreateNewFireBaseAccount(string email, string password)
     {
-        auth.CreateUserWithEmailAndPasswordAsync(email, password).ContinueWith(task =>
+        auth.CreateUserWithEmailAndPasswordAsync(email, password).ContinueWithOnMainThread(task =>
         {
             Debug.Log(task.IsCanceled + " " + task.IsCompleted + " " + task.IsFaulted);
             if (task.IsCanceled)
@@ -227,7 +230,7 @@ public class FireBaseManager : MonoBehaviour
     }
     public void LoginUsingFireBaseAccount(string email, string password)
     {
-        auth.SignInWithEmailAndPasswordAsync(email, password).ContinueWith(task =>
+        auth.SignInWithEmailAndPasswordAsync(email, password).ContinueWithOnMainThread(task =>
         {
 
             Debug.Log(task.IsCanceled + " " + task.IsCompleted + " " + task.IsFaulted);
@@ -262,10 +265,19 @@ public class FireBaseManager : MonoBehaviour
 
     //--GameJokePut Connection -----------------------
 
+    /// <summary>
+    /// The addition runs as a transaction, so two clients adding at once both count.
+    /// </summary>
     public void AddTokenToGameJokePut(int valueToAdd)
     {
         FirebaseDatabase.DefaultInstance
-            .GetReference(ref_jokeputChild).GetValueAsync().ContinueWith(task =>
+            .GetReference(ref_jokeputChild).RunTransaction(mutableData =>
+            {
+                // The value may not be known yet on the first call (null counts as 0); the server
+                // then calls again with the stored one.
+                mutableData.Value = Convert.ToInt32(mutableData.Value) + valueToAdd;
+                return TransactionResult.Success(mutableData);
+            }).ContinueWithOnMainThread(task =>
               {
                   Debug.Log(task.IsCanceled + " " + task.IsCompleted + " " + task.IsFaulted);
                   if (task.IsFaulted)
@@ -276,9 +288,8 @@ public class FireBaseManager : MonoBehaviour
                       DataSnapshot snapshot = task.Result;
                       Debug.Log("Tokens == " + snapshot.Key + "  " + snapshot.Value);
 
-                      gameJokePutValue = int.Parse(snapshot.Value + "") + valueToAdd;
+                      gameJokePutValue = int.Parse(snapshot.Value + "");
 
-                      dataBaseReference.Child(ref_jokeputChild).SetValueAsync(gameJokePutValue);
                       UpdateGameJokePutUi();
                   }
 
@@ -312,7 +323,7 @@ public class FireBaseManager : MonoBehaviour
     public void ResetGameJokePut()
     {
         FirebaseDatabase.DefaultInstance
-            .GetReference(ref_jokeputChild).GetValueAsync().ContinueWith(task =>
+            .GetReference(ref_jokeputChild).GetValueAsync().ContinueWithOnMainThread(task =>
             {
                 Debug.Log(task.IsCanceled + " " + task.IsCompleted + " " + task.IsFaulted);
                 if (task.IsFaulted)
@@ -348,7 +359,7 @@ public class FireBaseManager : MonoBehaviour
             return;
         }
         Debug.Log("new Tournament State value " + args.Snapshot.Value);
-        lastTournamentState = args.Snapshot.Value.ToString() + "";
+        lastTournamentState = args.Snapshot.Value + "";
         if (TornementManager.Instance != null)
         {
             TornementManager.Instance.OnTournamentStateChanged(lastTournamentState);
@@ -359,7 +370,7 @@ public class FireBaseManager : MonoBehaviour
     [ButtonAttribute]
     public void CheckOffLineUsers()
     {
-        dataBaseReference.Child("Public").GetValueAsync().ContinueWith(task =>
+        dataBaseReference.Child("Public").GetValueAsync().ContinueWithOnMainThread(task =>
        {
            Debug.Log(task.IsCanceled + " " + task.IsCompleted + " " + task.IsFaulted);
            if (task.IsCanceled)
@@ -381,7 +392,9 @@ public class FireBaseManager : MonoBehaviour
            Debug.Log(json);
            Dictionary<string, long> Publicq = JsonConvert.DeserializeObject<Dictionary<string, long>>(json);
            Debug.Log(Publicq["lastOnlineCheckTime"]);
-           if (Publicq["lastOnlineCheckTime"] + 15 > (long)ServerValue.Timestamp)
+           // ServerValue.Timestamp is only a placeholder the server fills in on a write, so the
+           // device's clock stands for now.
+           if (Publicq["lastOnlineCheckTime"] + 15 > DateTimeOffset.UtcNow.ToUnixTimeMilliseconds())
            {
                Debug.Log("+15 sec");
            }
@@ -569,7 +582,7 @@ public class FireBaseManager : MonoBehaviour
         string json = JsonUtility.ToJson(firebaseTransaction);
         string push = dataBaseReference.Child("UsersTransactions").Child(AccountConnectionManager.Instance.playFabUser.AccountInfo.PlayFabId).Push().Key;
         Debug.Log(push);
-        dataBaseReference.Child("UsersTransactions").Child(AccountConnectionManager.Instance.playFabUser.AccountInfo.PlayFabId).Child(push).SetRawJsonValueAsync(json).ContinueWith(task =>
+        dataBaseReference.Child("UsersTransactions").Child(AccountConnectionManager.Instance.playFabUser.AccountInfo.PlayFabId).Child(push).SetRawJsonValueAsync(json).ContinueWithOnMainThread(task =>
         {
             Debug.Log(task.IsCanceled + " " + task.IsCompleted + " " + task.IsFaulted);
             if (task.IsCanceled)
@@ -591,7 +604,7 @@ public class FireBaseManager : MonoBehaviour
 
     public void GetUserTransactions()
     {
-        dataBaseReference.Child("UsersTransactions").Child(AccountConnectionManager.Instance.playFabUser.AccountInfo.PlayFabId).GetValueAsync().ContinueWith(task =>
+        dataBaseReference.Child("UsersTransactions").Child(AccountConnectionManager.Instance.playFabUser.AccountInfo.PlayFabId).GetValueAsync().ContinueWithOnMainThread(task =>
         {
             Debug.Log(task.IsCanceled + " " + task.IsCompleted + " " + task.IsFaulted);
             if (task.IsCanceled)
@@ -645,7 +658,7 @@ public class FireBaseManager : MonoBehaviour
     [ButtonAttribute]
     public void GetTransactions(FirebaseTransaction.State state, Action<Dictionary<string, Dictionary<string, FirebaseTransaction>>> OnDataArrive)
     {
-        dataBaseReference.Child("UsersTransactions").GetValueAsync().ContinueWith(task =>
+        dataBaseReference.Child("UsersTransactions").GetValueAsync().ContinueWithOnMainThread(task =>
         {
             Debug.Log(task.IsCanceled + " " + task.IsCompleted + " " + task.IsFaulted);
             if (task.IsCanceled)
@@ -666,7 +679,7 @@ public class FireBaseManager : MonoBehaviour
 
     public void UpdateTransaction(string userId, string transactionId, string newState, Action onComplete)
     {
-        dataBaseReference.Child("UsersTransactions").Child(userId).Child(transactionId).Child("paymentState").SetValueAsync(newState).ContinueWith(task =>
+        dataBaseReference.Child("UsersTransactions").Child(userId).Child(transactionId).Child("paymentState").SetValueAsync(newState).ContinueWithOnMainThread(task =>
        {
            Debug.Log(task.IsCanceled + " " + task.IsCompleted + " " + task.IsFaulted);
            if (task.IsCanceled)
@@ -716,7 +729,7 @@ public class FireBaseManager : MonoBehaviour
     public void GetTournamentData()
     {
         Debug.Log("-----Start Getting Tournement Data");
-        dataBaseReference.Child("LastPlayedTournementData").GetValueAsync().ContinueWith(task =>
+        dataBaseReference.Child("LastPlayedTournementData").GetValueAsync().ContinueWithOnMainThread(task =>
         {
             Debug.Log(task.IsCanceled + " " + task.IsCompleted + " " + task.IsFaulted);
             if (task.IsCanceled)

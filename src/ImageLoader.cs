@@ -38,10 +38,12 @@ public class ImageLoader : MonoBehaviour
         WWW imageURLWWW = new WWW(imgUrl);
         yield return imageURLWWW;
 
-        if (imageURLWWW.texture != null)
+        // Each read of WWW.texture makes a new texture, so it is read once.
+        Texture2D texture = imageURLWWW.texture;
+        if (texture != null)
         {
             Sprite s = new Sprite();
-            s = Sprite.Create(imageURLWWW.texture, new Rect(0, 0, imageURLWWW.texture.width, imageURLWWW.texture.height), Vector2.zero);
+            s = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
             imgComponent.sprite = s;
             imgComponent.enabled = true;
             Debug.Log("<Color=green>Image Loader :Image Loaded Successfly</Color>");
@@ -50,6 +52,7 @@ public class ImageLoader : MonoBehaviour
         {
             Debug.Log("<Color=red>Image Loader Faild : " + imageURLWWW.error + "</Color>");
         }
+        imageURLWWW.Dispose();
         isLoading = false;
 
         if(gameObject.name== "TempImageLoader")

@@ -97,19 +97,18 @@ public class King : Chessman
         {
             if (pm[i].position.x == to.x && pm[i].position.y == to.y)
                 return true;
-            // Castling is also accepted when a generated move sits on the king's start square and
-            // the target is the castle square. This is why both the from and to values are tested
-            // here.
+            // Castling is also accepted when the king stands on its start square and the target
+            // is the castle square. This is why both the from and to values are tested here.
             if (isWhite)
             {
-                if (WhiteKingCanCastleLong(board, (Vector2)pm[i].position, to)
-                    || WhiteKingCanCastleShort(board, (Vector2)pm[i].position, to))
+                if (WhiteKingCanCastleLong(board, new Vector2(CurrentX, CurrentY), to)
+                    || WhiteKingCanCastleShort(board, new Vector2(CurrentX, CurrentY), to))
                     return true;
             }
             if (!isWhite)
             {
-                if (BlackKingCanCastleLong(board, (Vector2)pm[i].position, to)
-                    || BlackKingCanCastleShort(board, (Vector2)pm[i].position, to))
+                if (BlackKingCanCastleLong(board, new Vector2(CurrentX, CurrentY), to)
+                    || BlackKingCanCastleShort(board, new Vector2(CurrentX, CurrentY), to))
                     return true;
             }
 

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 /// <summary>
 /// One room of the lobby list. The element is a copy of MainSceneReferenceManager.lobbyRoomElement
 /// and goes into the same list. Its button joins the room, through the password popup when the room
-/// has a password ("PW" is "null" for a public room).
+/// has a password ("PW" is "null" for a public room, else the hash of its password).
 /// </summary>
 public class LobbyRoom : MonoBehaviour
 {
@@ -21,7 +21,6 @@ public class LobbyRoom : MonoBehaviour
     public void SetRoomData(RoomInfo room)
     {
         roomInfo = room;
-        transform.SetParent(MainSceneReferenceManager.Instance.lobbyRoomElement.transform.parent, false);
 
         roomName_txt.text = room.CustomProperties["RN"].ToString();
         roomToken_txt.text = room.CustomProperties["TN"].ToString();
@@ -52,7 +51,7 @@ public class LobbyRoom : MonoBehaviour
         MainSceneReferenceManager.Instance.accept_Btn.onClick.RemoveAllListeners();
         MainSceneReferenceManager.Instance.accept_Btn.onClick.AddListener(() =>
         {
-            if (MainSceneReferenceManager.Instance.password_If.text == password)
+            if (NetworkManager.HashRoomPassword(roomInfo.CustomProperties["RN"].ToString(), MainSceneReferenceManager.Instance.password_If.text) == password)
             {
                 MainSceneReferenceManager.Instance.passwordPopup.Hide(false);
                 JoinRoom();

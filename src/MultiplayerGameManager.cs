@@ -345,6 +345,9 @@ public class MultiplayerGameManager : MonoBehaviour
     /// </summary>
     void OnReciveMovementHistory(Vector2[] fromDic , Vector2[] toDic)
     {
+        // A reply slower than the 5-second resend comes twice: the board and the clocks are
+        // already synced by the first.
+        if (isMovementHistoryArrived) return;
         isMovementHistoryArrived = true;
 
         BoardManager.Instance.moveHistoryList.Clear();

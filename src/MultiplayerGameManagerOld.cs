@@ -118,7 +118,13 @@ public class MultiplayerGameManagerOld : MonoBehaviour
         if (!isLocalPlayerSpectator)
         {
             // isLocalPlayerSpectator is never set in this class, so it has to be assigned before
-            // this line runs.
+            // this line runs. A player's own account, the opponent's and the colour come from the
+            // room's two NetworkManager players.
+            NetworkPlayer me = NetworkManager.Instance.roomMasterNetworkPlayer.IsMe() ? NetworkManager.Instance.roomMasterNetworkPlayer : NetworkManager.Instance.normalNetworkPlayer;
+            NetworkPlayer opponent = me == NetworkManager.Instance.roomMasterNetworkPlayer ? NetworkManager.Instance.normalNetworkPlayer : NetworkManager.Instance.roomMasterNetworkPlayer;
+            localPlayer = me.playfabUser;
+            opponentPlayer = opponent.playfabUser;
+            isLocalPlayerWhite = me.isPlayerWhite;
             InitForPlayer();
         }
         else
@@ -218,8 +224,8 @@ public class MultiplayerGameManagerOld : MonoBehaviour
     /// </summary>
     private void InitGameTopMenuUi()
     {
-        // For a player, localPlayer and opponentPlayer are not assigned in this class, so they
-        // must be filled in before this runs or it throws.
+        // Start fills localPlayer and opponentPlayer in for a player, InitForSpectator for a
+        // spectator.
         MultiplayerGameSceneReference.Instance.localPlayerName_TopMenu_Txt.text = localPlayer.AccountInfo.TitleInfo.DisplayName;
         MultiplayerGameSceneReference.Instance.opponentPlayerName_TopMenu_Txt.text = opponentPlayer.AccountInfo.TitleInfo.DisplayName;
 
@@ -360,6 +366,9 @@ public class MultiplayerGameManagerOld : MonoBehaviour
     /// </summary>
     void OnReciveMovementHistory(Vector2[] fromDic, Vector2[] toDic)
     {
+        // A reply slower than the 5-second resend comes twice: the board and the clocks are
+        // already synced by the first.
+        if (isMovementHistoryArrived) return;
         isMovementHistoryArrived = true;
         BoardManager.Instance.moveHistoryList.Clear();
         for (short i = 0; i < fromDic.Length; i++)
@@ -454,13 +463,13 @@ public class MultiplayerGameManagerOld : MonoBehaviour
         {
             // The UI is updated before the decrement, so the label lags one second behind the
             // counter.
-            while (whitePlayerCurrentTimePerTurn > 0 && (BoardManager.Instance.Status.WhiteTurn || (!BoardManager.Instance.Status.WhiteTurn && !BoardManager.Instance.IsLast)))
+            while (whitePlayerCurrentTimePerTurn > 0 && gameTime > 0 && (BoardManager.Instance.Status.WhiteTurn || (!BoardManager.Instance.Status.WhiteTurn && !BoardManager.Instance.IsLast)))
             {
                 yield return new WaitForSecondsRealtime(1);
                 UpdateTimeUi();
                 whitePlayerCurrentTimePerTurn--;
                 // This only checks gameTime, which GameTimeCounter decreases. The draw event can
-                // fire here as well as there.
+                // fire here as well as there, once: the loop ends with the match time.
                 if (gameTime < 1)
                 {
                     drawTimeoutEvent.Invoke();
@@ -469,7 +478,7 @@ public class MultiplayerGameManagerOld : MonoBehaviour
         }
         else
         {
-            while (blackPlayerCurrentTimePerTurn > 0 && (!BoardManager.Instance.Status.WhiteTurn || (BoardManager.Instance.Status.WhiteTurn && !BoardManager.Instance.IsLast)))
+            while (blackPlayerCurrentTimePerTurn > 0 && gameTime > 0 && (!BoardManager.Instance.Status.WhiteTurn || (BoardManager.Instance.Status.WhiteTurn && !BoardManager.Instance.IsLast)))
             {
                 yield return new WaitForSecondsRealtime(1);
                 UpdateTimeUi();
@@ -514,13 +523,12 @@ public class MultiplayerGameManagerOld : MonoBehaviour
     }
 
     /// <summary>
-    /// The local label always shows white's clock and the opponent label black's, whatever colour
-    /// the local player has.
+    /// The local label shows the local player's clock and the opponent label the other one.
     /// </summary>
     void UpdateTimeUi()
     {
-        MultiplayerGameSceneReference.Instance.localPlayerTimePerTurn_TopMenu_Txt.text = RoomUtilityManager.Instance.FromSecondsToTimeFormat(whitePlayerCurrentTimePerTurn);
-        MultiplayerGameSceneReference.Instance.opponentPlayerTimePerTurn_TopMenu_Txt.text = RoomUtilityManager.Instance.FromSecondsToTimeFormat(blackPlayerCurrentTimePerTurn);
+        MultiplayerGameSceneReference.Instance.localPlayerTimePerTurn_TopMenu_Txt.text = RoomUtilityManager.Instance.FromSecondsToTimeFormat(isLocalPlayerWhite ? whitePlayerCurrentTimePerTurn : blackPlayerCurrentTimePerTurn);
+        MultiplayerGameSceneReference.Instance.opponentPlayerTimePerTurn_TopMenu_Txt.text = RoomUtilityManager.Instance.FromSecondsToTimeFormat(isLocalPlayerWhite ? blackPlayerCurrentTimePerTurn : whitePlayerCurrentTimePerTurn);
     }
 
 

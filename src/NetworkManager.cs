@@ -1,5 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Text;
 using UnityEngine;
 using PlayFab.ClientModels;
 using PlayFab;
@@ -163,11 +165,11 @@ public class NetworkManager : MonoBehaviour
     {
         Debug.Log("a player Dc. Id:" + player.UserId + "  |");
 
-        if (player.UserId == roomMasterNetworkPlayer.playfabUser.AccountInfo.PlayFabId && !isInGame)
+        if (!isInGame && player.UserId == roomMasterNetworkPlayer.playfabUser.AccountInfo.PlayFabId)
         {
             OnGameMasterLeaveTheLobbyRoom();
         }
-        else if (player.UserId != roomMasterNetworkPlayer.playfabUser.AccountInfo.PlayFabId && !isInGame)
+        else if (!isInGame && player.UserId != roomMasterNetworkPlayer.playfabUser.AccountInfo.PlayFabId)
         {
             OnNormalPlayerLeaveTheLobbyRoom();
         }
@@ -765,8 +767,10 @@ public class NetworkManager : MonoBehaviour
         roomProperties["BN"] = betsNbr;
         roomProperties["TPT"] = TimePerTurn;
 
+        // The lobby lists every client's rooms, so a private room publishes a hash of its
+        // password, never the password itself.
         if (!isPublic)
-            roomProperties["PW"] = roomPassword;
+            roomProperties["PW"] = HashRoomPassword(roomName, roomPassword);
         else
             roomProperties["PW"] = "null";
 
@@ -795,6 +799,18 @@ public class NetworkManager : MonoBehaviour
         InitRoomToStartState();
         InitRoomColorReadyStateToStartValues();
 
+    }
+
+    /// <summary>
+    /// SHA-256 of the room name and the password, in hex. The join popup compares the same hash of
+    /// what the player types.
+    /// </summary>
+    public static string HashRoomPassword(string roomName, string password)
+    {
+        using (SHA256 sha = SHA256.Create())
+        {
+            return System.BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(roomName + ":" + password))).Replace("-", string.Empty);
+        }
     }
 
     public void RefreshRoomList()
@@ -828,6 +844,7 @@ public class NetworkManager : MonoBehaviour
 
                 //Create Lobby list element
                 GameObject roomElement = Instantiate(MainSceneReferenceManager.Instance.lobbyRoomElement);
+                roomElement.transform.SetParent(roomContainer.transform, false);
 
                 roomElement.GetComponent<LobbyRoom>().SetRoomData(rooms[i]);
 

@@ -203,6 +203,10 @@ public class PlayFabInventoryManager : MonoBehaviour {
 			{
 				MultiplayerGameSceneReference.Instance.showKing_Btn.interactable = false;
 			}
+			if (MainSceneReferenceManager.Instance != null)
+			{
+				MainSceneReferenceManager.Instance.LoadingUi.Hide(false);
+			}
 		}
 	}
 	void OnPurchaseSellTokenSuccess(PurchaseItemResult obj)

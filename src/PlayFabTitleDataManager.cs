@@ -1,6 +1,7 @@
 using PlayFab;
 using PlayFab.ClientModels;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class PlayFabTitleDataManager : MonoBehaviour
@@ -33,9 +34,8 @@ public class PlayFabTitleDataManager : MonoBehaviour
         // The indexer throws KeyNotFoundException if the title data lacks the version key.
         playFabData_LastGameVersion = obj.Data[GameConstants.Values.playFabData_LastGameVersion];
 
-        // float.Parse follows the device culture, so a version such as "1.5" may parse differently
-        // where the comma is the decimal separator.
-        if(NetworkManager.Instance.gameVersion >= float.Parse(playFabData_LastGameVersion))
+        // The published version is written with a dot, so it is read the same on every device culture.
+        if(NetworkManager.Instance.gameVersion >= float.Parse(playFabData_LastGameVersion, CultureInfo.InvariantCulture))
         {
             // Firebase is started and signed in only when the local version is at least the
             // published one, using the PlayFab email and id.
@@ -52,7 +52,8 @@ public class PlayFabTitleDataManager : MonoBehaviour
 
     private void OnGetGameVersionFail(PlayFabError obj)
     {
-        // Only logged; the loading panel stays shown.
+        // Shown as a failed login is: the loading panel goes and the error is written.
         Debug.Log(obj.ErrorDetails);
+        AccountConnectionManager.Instance.OnPlayFabLoginError(obj);
     }
 }

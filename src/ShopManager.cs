@@ -84,7 +84,7 @@ public class ShopManager : MonoBehaviour, IStoreListener
 
 
         // Initialization begins only after all products are added; controller stays null until
-        // OnInitialized, and a purchase before that throws.
+        // OnInitialized, and a purchase before that is refused.
         UnityPurchasing.Initialize(this, builder);
     }
 
@@ -99,6 +99,12 @@ public class ShopManager : MonoBehaviour, IStoreListener
     public void Purchase_Token(string productId)
     {
         Debug.Log(productId);
+        // Before the store is initialized, or when it failed to, there is no controller to buy with.
+        if (controller == null)
+        {
+            NotificationManager.Instance.ShowErrorNotification(LocalizationManager.Instance.GetWord("inLogin_ConnectionProblem"));
+            return;
+        }
         controller.InitiatePurchase(productId);
     }
 

@@ -150,6 +150,8 @@ public class TokenSellManager : MonoBehaviour
 	private void OnSetIBAN_ID_Fail(PlayFabError obj)
 	{
 		Debug.Log(obj);
+		MainSceneReferenceManager.Instance.LoadingUi.Hide(false);
+		NotificationManager.Instance.ShowErrorNotification(LocalizationManager.Instance.GetWord("inLogin_ConnectionProblem"));
 	}
 
 	private void OnSetIBAN_ID_Success(UpdateUserDataResult obj)
@@ -176,6 +178,8 @@ public class TokenSellManager : MonoBehaviour
 	private void OnSetPaypalEmailFail(PlayFabError obj)
 	{
 		Debug.Log(obj);
+		MainSceneReferenceManager.Instance.LoadingUi.Hide(false);
+		NotificationManager.Instance.ShowErrorNotification(LocalizationManager.Instance.GetWord("inLogin_ConnectionProblem"));
 	}
 
 	private void OnSetPaypalEmailSuccess(UpdateUserDataResult obj)

@@ -204,8 +204,7 @@ public class TornementManager : MonoBehaviour
 
 
     /// <summary>
-    /// Blocks until OnGetMyRankSuccess sets myRank. A failed or empty rank reply leaves it at -1,
-    /// and this loop keeps waiting.
+    /// Blocks until the rank reply sets myRank. A failed or empty reply sets it past the top two.
     /// </summary>
     IEnumerator OnTournementWaitingTimeEnd()
     {
@@ -474,7 +473,7 @@ public class TornementManager : MonoBehaviour
             }
 
             MainSceneReferenceManager.Instance.tornement_Player1Name_txt.text = obj.Leaderboard[0].DisplayName;
-            MainSceneReferenceManager.Instance.tornement_Player1Wins_txt.text = LocalizationManager.Instance.GetWord("inTornement_tokenWon") + " " + obj.Leaderboard[0].StatValue + " " + LocalizationManager.Instance.GetWord("token") + (obj.Leaderboard[0].StatValue > 2 ? "s" : string.Empty);
+            MainSceneReferenceManager.Instance.tornement_Player1Wins_txt.text = LocalizationManager.Instance.GetWord("inTornement_tokenWon") + " " + obj.Leaderboard[0].StatValue + " " + LocalizationManager.Instance.GetWord("token") + (obj.Leaderboard[0].StatValue > 1 ? "s" : string.Empty);
         }
         else
         {
@@ -493,7 +492,7 @@ public class TornementManager : MonoBehaviour
                 MainSceneReferenceManager.Instance.tornement_Player2Image_image.sprite = MainSceneReferenceManager.Instance.defaultProfileImage;
             }
             MainSceneReferenceManager.Instance.tornement_Player2Name_txt.text = obj.Leaderboard[1].DisplayName;
-            MainSceneReferenceManager.Instance.tornement_Player2Wins_txt.text = LocalizationManager.Instance.GetWord("inTornement_tokenWon") + " " + obj.Leaderboard[1].StatValue + " "+ LocalizationManager.Instance.GetWord("token") + (obj.Leaderboard[1].StatValue > 2 ? "s" : string.Empty);
+            MainSceneReferenceManager.Instance.tornement_Player2Wins_txt.text = LocalizationManager.Instance.GetWord("inTornement_tokenWon") + " " + obj.Leaderboard[1].StatValue + " "+ LocalizationManager.Instance.GetWord("token") + (obj.Leaderboard[1].StatValue > 1 ? "s" : string.Empty);
 
         }
         else
@@ -518,6 +517,8 @@ public class TornementManager : MonoBehaviour
     void OnGetMyRankFail(PlayFabError obj)
     {
         Debug.Log(obj);
+        // Without a rank the player is not one of the top two, so OnTournementWaitingTimeEnd goes on.
+        myRank = int.MaxValue;
     }
 
     void OnGetMyRankSuccess(GetLeaderboardAroundPlayerResult obj)
@@ -565,7 +566,11 @@ public class TornementManager : MonoBehaviour
                 MainSceneReferenceManager.Instance.tornement_Player3Rank_txt.text = LocalizationManager.Instance.GetWord("rank") + " : " + (obj.Leaderboard[0].Position+1);
             }
             MainSceneReferenceManager.Instance.tornement_Player3Name_txt.text = AccountConnectionManager.Instance.playFabUser.AccountInfo.TitleInfo.DisplayName;
-            MainSceneReferenceManager.Instance.tornement_Player3Wins_txt.text = LocalizationManager.Instance.GetWord("inTornement_tokenWon") + " " + obj.Leaderboard[0].StatValue + " " + LocalizationManager.Instance.GetWord("token") + (obj.Leaderboard[0].StatValue > 3 ? "s" : string.Empty);
+            MainSceneReferenceManager.Instance.tornement_Player3Wins_txt.text = LocalizationManager.Instance.GetWord("inTornement_tokenWon") + " " + obj.Leaderboard[0].StatValue + " " + LocalizationManager.Instance.GetWord("token") + (obj.Leaderboard[0].StatValue > 1 ? "s" : string.Empty);
+        }
+        else
+        {
+            myRank = int.MaxValue;
         }
     }
 

@@ -53,7 +53,8 @@ namespace Tests
             Assert.Equal(2, Regex.Matches(Run("wait 1.5", "wait 5"), "rpc RPC_GiveMeMovementHistory -> MasterClient").Count);
             Assert.True(Visible("Loading"));
 
-            string board = Run("player Bob rpc RPC_SendMovementHistory 4,1;4,6 4,3;4,4 false 10 300 30 25 30 -1 -1", "wait 1.05", "board");
+            Run("player Bob rpc RPC_SendMovementHistory 4,1;4,6 4,3;4,4 false 10 300 30 25 30 -1 -1", "wait 1.05");
+            string board = Run("board");
             Assert.Contains("....p...", board);
             Assert.Contains("....P...", board);
             Assert.False(Visible("Loading"));
@@ -64,6 +65,12 @@ namespace Tests
             Assert.Equal(0f, Alpha("BlackKingSprite"));
             Assert.True(CameraSizeAndPositionManager.Instance.IsCamInWhiteDirection);
             Assert.DoesNotContain("RPC_GiveMeMovementHistory", Run("wait 5"));
+
+            // A reply slower than the resend comes again: the board is not replayed twice and one
+            // clock still runs, from the master's time the reply carries.
+            Run("player Bob rpc RPC_SendMovementHistory 4,1;4,6 4,3;4,4 false 10 300 30 25 30 -1 -1", "wait 2.05");
+            Assert.Equal(board, Run("board"));
+            Assert.Equal("00:24", Txt("LocalPlayerClock"));
             NoScriptErrors();
         }
 
@@ -158,10 +165,13 @@ namespace Tests
             Assert.Contains("rpc RPC_SendNoDealDraw -> Bob", Run("click PromptCancelBtn"));
             Assert.False(Visible("DrawPanel"));
             Run("player Bob rpc RPC_SendAskForDraw", "wait 0.2");
+            // Another game adds its pot to the shared one while the draw's addition is on its way:
+            // both count.
+            Engine.Post(() => Firebase.Database.FirebaseServer.Write("Jokeput", "200"));
             Assert.Contains("rpc RPC_SendDealDraw -> All", Run("click PromptOkBtn", "wait 0.5"));
             Assert.True(Visible("DrawPanel"));
             Assert.Equal("Draw agreed.", Txt("DrawTxt"));
-            Assert.Equal("130", Firebase.Database.FirebaseServer.Read("Jokeput"));
+            Assert.Equal("210", Firebase.Database.FirebaseServer.Read("Jokeput"));
             NoScriptErrors();
         }
 
@@ -175,13 +185,13 @@ namespace Tests
             string chat = Txt("ChatBox");
             Assert.Contains("<Color='#797C7F'><Size='45'>KnightRider :</Size></Color> <Color='#797C7F'><Size='40'>Good luck!</Size></Color>", chat);
             Assert.Contains("<Color='#244357'><Size='45'>Bob :</Size></Color> <Color='#797C7F'><Size='40'>Thanks, you too</Size></Color>", chat);
-            Assert.Contains("<B>System</B> :</Color><Color='RGBA(1.000, 0.000, 0.000, 1.000)'>Be polite to your opponent.</Color>", chat);
+            Assert.Contains("<B>System</B> :</Color><Color='#FF0000FF'>Be polite to your opponent.</Color>", chat);
             Assert.DoesNotContain("Debug", chat);
 
             // The purchase refreshes the title data; the next turn writes its debug lines.
             PlayFabServer.SetTitleData("chessChatDebug", "1");
             Run("click ShowKingBtn", "click PromptOkBtn", "wait 0.5", "square 4 1", "square 4 3");
-            Assert.Contains("</B> :</Color><Color='RGBA(0.000, 1.000, 0.000, 1.000)'>Remaining PowerUps : 41</Color>", Txt("ChatBox"));
+            Assert.Contains("</B> :</Color><Color='#00FF00FF'>Remaining PowerUps : 41</Color>", Txt("ChatBox"));
             NoScriptErrors();
         }
 

@@ -110,7 +110,8 @@ namespace Tests
             Assert.Equal(("MyRoom", "100", "3", "02:00"), (Text("RoomName"), Text("RoomTokens"), Text("RoomBets"), Text("RoomTimePerTurn")));
             Assert.Equal(("KnightRider", "Waiting for an opponent...", "Start"), (Text("Player1Name"), Text("Player2Name"), Text("StartOrReadyTxt")));
             Assert.Equal("invite_icon", Sprite("InviteKickTeamBtn"));
-            Assert.Equal("pw1", PhotonNetwork.room.CustomProperties["PW"]);
+            // The lobby lists the room's properties to everyone: the password is not among them.
+            Assert.DoesNotContain("pw1", PhotonNetwork.room.CustomProperties.Values.Select(v => v.ToString()));
             Assert.True(PhotonNetwork.isMasterClient);
             NoScriptErrors();
         }
@@ -243,6 +244,12 @@ namespace Tests
             Assert.Equal("\"" + PhotonNetwork.room.Name + "\"", Db("C4R01/lastInviteRoomId"));
             Assert.Equal("\"KnightRider\"", Db("C4R01/lastInvitePlayerName"));
             Assert.False(Get<Button>("PlayerInvitationBtn(Clone)").interactable);
+
+            // The offline check (an inspector button) stamps the server's time of its run.
+            Run("db Public/lastOnlineCheckTime 0");
+            Engine.RunOnLoop(FireBaseManager.Instance.CheckOffLineUsers);
+            Run("wait 0.2");
+            Assert.True(long.Parse(FirebaseServer.Read("Public/lastOnlineCheckTime")) > 0);
             NoScriptErrors();
         }
 

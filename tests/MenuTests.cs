@@ -106,6 +106,14 @@ namespace Tests
             SignIn();
             Assert.Equal("KnightRider Nobody yet", Text("TournamentPlayer1Name") + " " + Text("TournamentPlayer2Name"));
             Assert.False(Visible("TournamentPlayer2Wins"));
+
+            Launch(); // the rank request fails: the player waits as one outside the top two
+            PlayFabServer.Unreachable("GetLeaderboardAroundPlayer");
+            PlayFabServer.ServerTime = new DateTime(2026, 12, 19, 18, 0, 30, DateTimeKind.Utc);
+            SignIn("chessadmin", "chessadmin1");
+            Assert.True(Visible("WaitingForWinners"));
+            Run("db tournamentState \"Started\"", "wait 0.5", "click JoinTournamentBtn", "wait 1");
+            Assert.Equal("Challenge", PhotonNetwork.room.Name);
             NoScriptErrors();
         }
 
@@ -176,6 +184,16 @@ namespace Tests
             Assert.Equal("You do not have enough tokens.", Sell("type SellIdInput nobody", "slide SellAmountSlider 1"));
             Assert.Equal("Please enter a valid PayPal email address.", Sell("slide SellAmountSlider 0"));
             Assert.Equal("Please enter a valid IBAN.", Sell("click IbanToggle", "type SellIdInput FR763000600001"));
+
+            // Saving the id fails: the loading panel goes and the player is told, for either kind.
+            PlayFabServer.Unreachable("UpdateUserData");
+            Assert.Equal("Connection problem, please try again.", Sell("type SellIdInput FR7630006000011234567890189"));
+            Assert.False(Visible("Loading"));
+            Sell("click PaypalToggle", "type SellIdInput me@example.com");
+            Assert.False(Visible("Loading"));
+            PlayFabServer.Unreachable("PurchaseItem");
+            Assert.Equal("You do not have enough tokens.", Sell());
+            Assert.False(Visible("Loading"));
             Assert.Equal(600, PlayFabServer.GetVirtualCurrency(Knight, "TK"));
             Assert.Null(FirebaseServer.Read("UsersTransactions"));
             NoScriptErrors();

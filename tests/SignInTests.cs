@@ -141,6 +141,27 @@ namespace Tests
         }
 
         [Fact]
+        public void AFailedCallAfterTheLoginIsShownThenTheVersionIsReadAsPublishedWhereACommaIsTheDecimalSeparator()
+        {
+            Run("wait 3", "click EnglishBtn", "type LoginUserName knightrider", "type LoginPassword knightrider1");
+            foreach (string call in new[] { "GetAccountInfo", "GetTitleData" })
+            {
+                PlayFabServer.Unreachable(call);
+                Run("click LoginBtn", "wait 3");
+                Assert.Equal("01_LoginScene", Engine.ActiveScene);
+                Assert.Equal("ServiceUnavailable", ErrorMsg);
+                Assert.False(Visible("LoadingPanel"));
+            }
+
+            PlayFabServer.Unreachable();
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+            try { Run("click LoginBtn", "wait 3"); }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+            Assert.Equal("02_MainScene", Engine.ActiveScene);
+        }
+
+        [Fact]
         public void TheBannerIsSetUpAtLoginAndShownOrHiddenThroughTheAdsController()
         {
             Assert.Contains("ad banner shown", Run("wait 3", "click EnglishBtn"));

@@ -110,6 +110,24 @@ namespace Firebase.Database
 
         public Task RemoveValueAsync() => Written(() => FirebaseServer.Set(segments, null));
 
+        /// <summary>
+        /// Runs the handler on the value stored when the answer is due and writes its result in the same
+        /// step, so no other write comes between; a handler that throws writes nothing.
+        /// </summary>
+        public Task<DataSnapshot> RunTransaction(Func<MutableData, TransactionResult> transaction)
+        {
+            var answer = new TaskCompletionSource<DataSnapshot>();
+            Engine.Post(() =>
+            {
+                var data = new MutableData { Value = FirebaseServer.Snapshot(this).Value };
+                try { transaction(data); }
+                catch (Exception e) { answer.SetException(e); return; }
+                FirebaseServer.Set(segments, FirebaseServer.ToToken(data.Value));
+                answer.SetResult(FirebaseServer.Snapshot(this));
+            });
+            return answer.Task;
+        }
+
         public override string ToString() => "/" + PathText;
 
         private static Task Written(Action write)
@@ -186,7 +204,17 @@ namespace Firebase.Database
 
     public static class ServerValue
     {
-        /// <summary>The current Unix time in milliseconds, as a boxed long.</summary>
-        public static object Timestamp => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        /// <summary>A placeholder the server replaces by its Unix time in milliseconds when it is written.</summary>
+        public static readonly object Timestamp = new Dictionary<string, object> { { ".sv", "timestamp" } };
+    }
+
+    public sealed class MutableData
+    {
+        public object Value { get; set; }
+    }
+
+    public sealed class TransactionResult
+    {
+        public static TransactionResult Success(MutableData data) => new TransactionResult();
     }
 }

@@ -194,6 +194,8 @@ namespace Firebase.Database
                     return new JValue(Convert.ToInt64(value, CultureInfo.InvariantCulture));
                 case ulong _: case float _: case double _: case decimal _:
                     return new JValue(Convert.ToDouble(value, CultureInfo.InvariantCulture));
+                case IDictionary dictionary when dictionary.Count == 1 && Equals(dictionary[".sv"], "timestamp"):
+                    return new JValue(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
                 case IDictionary dictionary:
                     var obj = new JObject();
                     foreach (DictionaryEntry entry in dictionary) obj[Convert.ToString(entry.Key, CultureInfo.InvariantCulture)] = ToToken(entry.Value) ?? JValue.CreateNull();

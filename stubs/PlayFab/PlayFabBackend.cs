@@ -113,6 +113,7 @@ namespace PlayFab.Internal
             [PlayFabErrorCode.StoreNotFound] = "Store not found",
             [PlayFabErrorCode.InvalidReceipt] = "Invalid receipt",
             [PlayFabErrorCode.ReceiptAlreadyUsed] = "Receipt already used",
+            [PlayFabErrorCode.ServiceUnavailable] = "Service unavailable",
         };
 
         private static TitleFile title;
@@ -120,6 +121,7 @@ namespace PlayFab.Internal
 
         internal static string ClientTitleId;
         internal static DateTime? ServerTime;
+        internal static readonly HashSet<string> Unreachable = new HashSet<string>();
         internal static string SessionPlayFabId { get; private set; }
 
         static PlayFabBackend()
@@ -138,6 +140,7 @@ namespace PlayFab.Internal
             SessionPlayFabId = null;
             ClientTitleId = title.TitleId;
             ServerTime = null;
+            Unreachable.Clear();
             foreach (SeedPlayer p in title.Players)
             {
                 Account a = NewAccount(p.PlayFabId);
@@ -178,6 +181,7 @@ namespace PlayFab.Internal
                 PlayFabFailure failure = null;
                 try
                 {
+                    if (Unreachable.Contains(api)) throw Fail(PlayFabErrorCode.ServiceUnavailable);
                     if (request == null) throw Invalid("Request", "The request is required.");
                     Account caller = needsSession ? Find(callerId) : null;
                     if (needsSession && caller == null) throw Fail(PlayFabErrorCode.NotAuthenticated);
@@ -194,12 +198,12 @@ namespace PlayFab.Internal
                     onSuccess?.Invoke(result);
                     return;
                 }
-                bool unauthorized = failure.Code == PlayFabErrorCode.NotAuthenticated;
+                bool unauthorized = failure.Code == PlayFabErrorCode.NotAuthenticated, down = failure.Code == PlayFabErrorCode.ServiceUnavailable;
                 var error = new PlayFabError
                 {
                     ApiEndpoint = "/Client/" + api,
-                    HttpCode = unauthorized ? 401 : 400,
-                    HttpStatus = unauthorized ? "Unauthorized" : "BadRequest",
+                    HttpCode = unauthorized ? 401 : down ? 503 : 400,
+                    HttpStatus = unauthorized ? "Unauthorized" : down ? "ServiceUnavailable" : "BadRequest",
                     Error = failure.Code,
                     ErrorMessage = failure.Message,
                     ErrorDetails = failure.Details,

@@ -26,7 +26,8 @@ namespace PlayFab
         InvalidVirtualCurrency,
         StoreNotFound,
         InvalidReceipt,
-        ReceiptAlreadyUsed
+        ReceiptAlreadyUsed,
+        ServiceUnavailable
     }
 
     public class PlayFabError

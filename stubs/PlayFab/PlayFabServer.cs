@@ -30,5 +30,12 @@ namespace PlayFab
 
         /// <summary>A null value removes the key.</summary>
         public static void SetTitleData(string key, string value) => PlayFabBackend.SetTitleData(key, value);
+
+        /// <summary>The named client calls (e.g. "GetAccountInfo") answer ServiceUnavailable until the engine is reset; none named reaches them all again.</summary>
+        public static void Unreachable(params string[] apis)
+        {
+            PlayFabBackend.Unreachable.Clear();
+            PlayFabBackend.Unreachable.UnionWith(apis);
+        }
     }
 }

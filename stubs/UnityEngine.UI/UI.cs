@@ -15,7 +15,15 @@ namespace UnityEngine.UI
     {
         private string m_Text = "";
 
-        public string text { get => m_Text; set => m_Text = value ?? ""; }
+        public string text
+        {
+            get => m_Text;
+            set
+            {
+                Engine.MainThreadOnly("Text.text");
+                m_Text = value ?? "";
+            }
+        }
     }
 
     public class Image : Graphic

@@ -102,13 +102,27 @@ namespace UnityEngine
             });
         }
 
-        /// <summary>Runs an action as part of the player loop: its task continuations come back on the loop.</summary>
+        /// <summary>
+        /// Runs an action as part of the player loop, on the thread that drives it: the main thread. As in
+        /// Unity, a plain task continuation started there runs on the thread pool.
+        /// </summary>
         public static void RunOnLoop(Action action)
         {
-            if (LoopScheduler.Running) { Guard(action); return; }
-            var task = new Task(() => Guard(action));
-            task.RunSynchronously(LoopScheduler.Instance);
+            mainThread = Environment.CurrentManagedThreadId;
+            Guard(action);
         }
+
+        private static int mainThread;
+
+        /// <summary>The engine's objects may be changed on the main thread only, as in Unity.</summary>
+        internal static void MainThreadOnly(string member)
+        {
+            if (mainThread != 0 && Environment.CurrentManagedThreadId != mainThread)
+                throw new InvalidOperationException(member + " can only be called from the main thread.");
+        }
+
+        /// <summary>Runs tasks on the frame loop, as the main thread.</summary>
+        public static TaskScheduler MainThreadScheduler => LoopScheduler.Instance;
 
         /// <summary>Queues an answer to run on the frame loop, in the order queued, after the given delay.</summary>
         public static void Post(Action action, double delaySeconds = 0)
@@ -214,7 +228,11 @@ namespace UnityEngine
 
         #region Lifecycle
 
-        internal static void Register(GameObject go) => objects.Add(go);
+        internal static void Register(GameObject go)
+        {
+            MainThreadOnly("new GameObject");
+            objects.Add(go);
+        }
 
         internal static void ComponentAdded(Component c)
         {
@@ -342,7 +360,11 @@ namespace UnityEngine
 
         #region Scenes
 
-        internal static void LoadScene(object scene) => pendingScene = scene;
+        internal static void LoadScene(object scene)
+        {
+            MainThreadOnly("LoadScene");
+            pendingScene = scene;
+        }
 
         /// <summary>Loads a scene at once, as the start does for the first one.</summary>
         public static void LoadNow(object scene)
@@ -541,23 +563,15 @@ namespace UnityEngine
 
         #endregion
 
-        /// <summary>Runs the task continuations of the stand-ins (Firebase) on the frame loop.</summary>
+        /// <summary>Runs tasks on the frame loop (Firebase's continuations on the main thread).</summary>
         private sealed class LoopScheduler : TaskScheduler
         {
             public static readonly LoopScheduler Instance = new LoopScheduler();
-            [ThreadStatic] private static int depth;
-            public static bool Running => depth > 0;
 
-            protected override void QueueTask(Task task) => Post(() => Run(task));
-            protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued) => !taskWasPreviouslyQueued && Run(task);
+            protected override void QueueTask(Task task) => Post(() => TryExecuteTask(task));
+            protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued) =>
+                !taskWasPreviouslyQueued && Environment.CurrentManagedThreadId == mainThread && TryExecuteTask(task);
             protected override IEnumerable<Task> GetScheduledTasks() => Enumerable.Empty<Task>();
-
-            private bool Run(Task task)
-            {
-                depth++;
-                try { return TryExecuteTask(task); }
-                finally { depth--; }
-            }
         }
     }
 

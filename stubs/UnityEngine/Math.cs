@@ -111,6 +111,16 @@ namespace UnityEngine
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
     }
 
+    public static class ColorUtility
+    {
+        /// <summary>"RRGGBBAA" in upper-case hex, each channel rounded from 0..1 to 0..255.</summary>
+        public static string ToHtmlStringRGBA(Color color)
+        {
+            int Byte(float c) => (int)Math.Round(Math.Clamp(c, 0f, 1f) * 255f);
+            return Byte(color.r).ToString("X2") + Byte(color.g).ToString("X2") + Byte(color.b).ToString("X2") + Byte(color.a).ToString("X2");
+        }
+    }
+
     public struct Rect
     {
         public float x, y, width, height;

@@ -72,6 +72,7 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
+            Engine.MainThreadOnly("SetActive");
             if (activeFlag == value) return;
             bool was = activeInHierarchy;
             activeFlag = value;
