@@ -321,7 +321,7 @@ public class BoardManager : MonoBehaviour
     {
         // The prefab index selects a piece. White uses 0 to 5 and black uses 6 to 11, in the same
         // order: king, queen, rook, bishop, knight, pawn.
-        GameObject go = Instantiate(chessmanPrefabs[index], GetTileCenter(x, y), Quaternion.identity) as GameObject;
+        GameObject go = Instantiate(chessmanPrefabs[index], GetTileCenter(x, y), Quaternion.identity);
         go.transform.SetParent(chessBoard.transform);
         // Appends the start square to the name, so every instance gets a distinct name in the
         // hierarchy.
@@ -812,23 +812,23 @@ public class BoardManager : MonoBehaviour
     /// For a castling PossibleMove, position is the rook's square. The king goes to kingNewPosition
     /// and the rook to rookNewPosition.
     /// </summary>
-    private ChessmanMove GenerateCastlingMove(PossibleMove possibleMove,Chessman selectedChessman)
+    private ChessmanMove GenerateCastlingMove(PossibleMove possibleMove,Chessman king)
     {
         ChessmanMove castlingMove;
 
         var rookMove = new ChessmanMove(Chessmans[(int)possibleMove.position.x, (int)possibleMove.position.y], status,
-            new Vector2(possibleMove.position.x, possibleMove.position.y),
-            new Vector2(possibleMove.rookNewPosition.x, possibleMove.rookNewPosition.y), null);
+            possibleMove.position,
+            possibleMove.rookNewPosition, null);
 
-                castlingMove = new CastlingMove(selectedChessman, status, new Vector2(selectedChessman.CurrentX, selectedChessman.CurrentY),
-                    new Vector2(possibleMove.kingNewPosition.x, possibleMove.kingNewPosition.y), rookMove);
+                castlingMove = new CastlingMove(king, status, new Vector2(king.CurrentX, king.CurrentY),
+                    possibleMove.kingNewPosition, rookMove);
 
         // The right removed depends on the side to move when the move is built, so this has to run
         // before the turn flips.
-        if (status.WhiteTurn && possibleMove.isLongCastle) ((CastlingMove)castlingMove).MakeWhiteLongCastlingUnavail();
-        else if (status.WhiteTurn && !possibleMove.isLongCastle) ((CastlingMove)castlingMove).MakeWhiteShortCastlingUnavail();
-        else if (!status.WhiteTurn && possibleMove.isLongCastle) ((CastlingMove)castlingMove).MakeBlackLongCastlingUnavail();
-        else if (!status.WhiteTurn && !possibleMove.isLongCastle) ((CastlingMove)castlingMove).MakeBlackShortCastlingUnavail();
+        if (status.WhiteTurn && possibleMove.isLongCastle) castlingMove.MakeWhiteLongCastlingUnavail();
+        else if (status.WhiteTurn && !possibleMove.isLongCastle) castlingMove.MakeWhiteShortCastlingUnavail();
+        else if (!status.WhiteTurn && possibleMove.isLongCastle) castlingMove.MakeBlackLongCastlingUnavail();
+        else if (!status.WhiteTurn && !possibleMove.isLongCastle) castlingMove.MakeBlackShortCastlingUnavail();
 
         return castlingMove;
     }
@@ -852,7 +852,7 @@ public class BoardManager : MonoBehaviour
     private void AddToMoveToHistoryList(Chessman chessman, Vector2 fromPos, Vector2 toPos, bool isCapturedAPiece)
     {
         // We need to instantiate a new button every move
-        var btnObj = Instantiate(this.historyBtn.gameObject) as GameObject;
+        var btnObj = Instantiate(this.historyBtn.gameObject);
         btnObj.SetActive(true);
         string captureLetter = "-";
         if (isCapturedAPiece) captureLetter = "X";
@@ -864,7 +864,7 @@ public class BoardManager : MonoBehaviour
             lastAddedHistoryBtnText.text = lastAddedHistoryBtnText.text + (IsCheck() ? "+" : String.Empty);
         }
 
-        var txt = btnObj.transform.GetChild(0).GetComponent<UnityEngine.UI.Text>();
+        var txt = btnObj.transform.GetChild(0).GetComponent<Text>();
         // Coordinates are shifted to 1-based for display. For example a move from (4,1) to (4,3)
         // becomes e2-e4. Pawns have no letter.
         txt.text = convertChessmanToLetter(chessman) + convertXToChessLetter((int)fromPos.x+1) + ((int)fromPos.y+1) + captureLetter + convertXToChessLetter((int)toPos.x+1) + ((int)toPos.y+1);
@@ -1175,8 +1175,7 @@ public class BoardManager : MonoBehaviour
                                 }
                                 else if (Chessmans[i, j].CurrentX == allowedMoves[x].position.x || Chessmans[i, j].CurrentY == allowedMoves[x].position.y)
                                 {
-                                    bool pathIslibre = IsPathClear(allowedMoves[x].position, new Vector2(Chessmans[i, j].CurrentX, Chessmans[i, j].CurrentY),new Vector2(selectedChessman.CurrentX,selectedChessman.CurrentY));
-                                    if (pathIslibre)
+                                    if (IsPathClear(allowedMoves[x].position, new Vector2(Chessmans[i, j].CurrentX, Chessmans[i, j].CurrentY),new Vector2(selectedChessman.CurrentX,selectedChessman.CurrentY)))
                                     {
                                         allowedMoves[x].isSafe = false;
                                     }
@@ -1203,8 +1202,7 @@ public class BoardManager : MonoBehaviour
                                 
                                      if (Chessmans[i,j].CurrentX == allowedMoves[x].position.x || Chessmans[i, j].CurrentY == allowedMoves[x].position.y)
                                       {
-                                        bool pathIslibre = IsPathClear(allowedMoves[x].position, new Vector2(Chessmans[i, j].CurrentX, Chessmans[i , j].CurrentY),new Vector2(selectedChessman.CurrentX,selectedChessman.CurrentY));
-                                        if (pathIslibre)
+                                        if (IsPathClear(allowedMoves[x].position, new Vector2(Chessmans[i, j].CurrentX, Chessmans[i , j].CurrentY),new Vector2(selectedChessman.CurrentX,selectedChessman.CurrentY)))
                                         {
                                             allowedMoves[x].isSafe = false;
                                         }
@@ -1297,7 +1295,7 @@ public class BoardManager : MonoBehaviour
     /// </summary>
     public void PromotePawn(Chessman pawn,int newChessManId,int x, int y, bool isFromRpc = false)
     {
-        Vector2 movementAddon = new Vector2(x,y);
+        Vector2 promotionSquare = new Vector2(x,y);
         Debug.Log("We are in Promotion");
         // The choice may come while an earlier position is shown; the promotion goes on the live board.
         if (!IsLast) GoToLast();
@@ -1305,7 +1303,7 @@ public class BoardManager : MonoBehaviour
         {
             if (!isFromRpc)
             {
-                NetworkManager.Instance.SendPromotePiece(newChessManId, movementAddon);
+                NetworkManager.Instance.SendPromotePiece(newChessManId, promotionSquare);
             }
             else
             {
@@ -1323,7 +1321,7 @@ public class BoardManager : MonoBehaviour
 
         // The promotion is its own history entry right after the pawn move, which Next and
         // Previous expect.
-        ChessmanMove chessmanMove = new PromotionMove(pawn, status, movementAddon, newChessManId);
+        ChessmanMove chessmanMove = new PromotionMove(pawn, status, promotionSquare, newChessManId);
         chessmanMove.Make(this);
         moveHistoryList.Add(chessmanMove);
         currentPositionInMoveHistoryList++;
@@ -1472,7 +1470,7 @@ public class BoardManager : MonoBehaviour
                          }
                          else
                          {
-                             chessmanMove = new ChessmanMove(c, status, new Vector2(c.CurrentX, c.CurrentY), new Vector2(possibleMovesList[a].position.x, possibleMovesList[a].position.y), lastCapturedChessman);
+                             chessmanMove = new ChessmanMove(c, status, new Vector2(c.CurrentX, c.CurrentY), possibleMovesList[a].position, lastCapturedChessman);
                          }
 
                          chessmanMove.possibleMove = possibleMovesList[a];
@@ -1674,8 +1672,7 @@ public class BoardManager : MonoBehaviour
             return false;
         }
 
-        // This placeholder is always replaced by one of the kings below.
-        Chessman king = new King();
+        Chessman king;
 
         if (status.WhiteTurn)
         {
@@ -1689,10 +1686,10 @@ public class BoardManager : MonoBehaviour
         // piece of the side to move can reach a square strictly between it and the king.
         Chessman chessman = moveHistoryList[currentPositionInMoveHistoryList - 1].chessman;
 
-        List<PossibleMove> possiblemove = chessman.PossibleMoves(this);
+        List<PossibleMove> possibleMoves = chessman.PossibleMoves(this);
 
         // The loop body does not use i, so every pass repeats the same check.
-        for (int i = 0; i < possiblemove.Count; i++)
+        for (int i = 0; i < possibleMoves.Count; i++)
         {
             if (chessman.CurrentX == king.CurrentX && chessman.CurrentY != king.CurrentY)
             {
@@ -1774,7 +1771,7 @@ public class BoardManager : MonoBehaviour
     /// </summary>
     private void UpdateGameState()
     {
-        var moves = new List<PossibleMove>();
+        List<PossibleMove> moves;
         if (status.WhiteTurn)
         {
             moves = whiteKing.PossibleMoves(this);

@@ -28,13 +28,13 @@ public class EditModeManager : MonoBehaviour {
 
             if (Input.GetButtonDown ("Fire1")) {
                 if (selectionX >= 0 && selectionY >= 0) {
-                    SelectSquareAndSpawnPiece (selectionX, selectionY);
+                    SelectSquare (selectionX, selectionY);
                 }
             }
         }
     }
 
-    private void SelectSquareAndSpawnPiece (int x, int y) {
+    private void SelectSquare (int x, int y) {
         if (ChessBoardSquares[x, y] != null) {
             selectedSquare = ChessBoardSquares[x, y];
         } else {

@@ -10,8 +10,7 @@ public class Knight : Chessman
     public override List<PossibleMove> PossibleMoves(BoardManager board)
     {
         List<PossibleMove> list = new List<PossibleMove>();
-        // This initial value is overwritten before it is ever read.
-        PossibleMove pm = new PossibleMove();
+        PossibleMove pm;
 
 
         pm = KnightMove(CurrentX - 1, CurrentY + 2);

@@ -14,14 +14,14 @@ public class Pawn : Chessman
         Chessman c, c2;
         // EnPassantMove holds the capturable square as x and y. A matching diagonal is added as a
         // plain move, and the captured pawn is not recorded here.
-        int[] e = BoardManager.Instance.EnPassantMove;
+        int[] enPassant = BoardManager.Instance.EnPassantMove;
 
         if (isWhite)
         {
             // The side and last-rank checks keep the diagonal index within 0 to 7.
             if (CurrentX != 0 && CurrentY != 7)
             {
-                if (e[0] == CurrentX - 1 && e[1] == CurrentY + 1)
+                if (enPassant[0] == CurrentX - 1 && enPassant[1] == CurrentY + 1)
                      list.Add(new PossibleMove(new Vector2(CurrentX - 1, CurrentY + 1))); 
 
                 c = BoardManager.Instance.Chessmans[CurrentX - 1, CurrentY + 1];
@@ -30,7 +30,7 @@ public class Pawn : Chessman
             }
             if (CurrentX != 7 && CurrentY != 7)
             {
-                if (e[0] == CurrentX + 1 && e[1] == CurrentY + 1)
+                if (enPassant[0] == CurrentX + 1 && enPassant[1] == CurrentY + 1)
                     list.Add(new PossibleMove(new Vector2(CurrentX + 1, CurrentY + 1)));
 
                 c = BoardManager.Instance.Chessmans[CurrentX + 1, CurrentY + 1];
@@ -60,7 +60,7 @@ public class Pawn : Chessman
         {
             if (CurrentX != 0 && CurrentY != 0)
             {
-                if (e[0] == CurrentX - 1 && e[1] == CurrentY - 1)
+                if (enPassant[0] == CurrentX - 1 && enPassant[1] == CurrentY - 1)
                     list.Add(new PossibleMove(new Vector2(CurrentX - 1, CurrentY - 1)));
 
                 c = BoardManager.Instance.Chessmans[CurrentX - 1, CurrentY - 1];
@@ -69,7 +69,7 @@ public class Pawn : Chessman
             }
             if (CurrentX != 7 && CurrentY != 0)
             {
-                if (e[0] == CurrentX + 1 && e[1] == CurrentY - 1)
+                if (enPassant[0] == CurrentX + 1 && enPassant[1] == CurrentY - 1)
                     list.Add(new PossibleMove(new Vector2(CurrentX + 1, CurrentY - 1))); 
 
                 c = BoardManager.Instance.Chessmans[CurrentX + 1, CurrentY - 1];
