@@ -41,19 +41,19 @@ public class ChatManager : MonoBehaviour
     {
 
 
-        string sender;
+        string senderNameColor;
         if (isLocal)
         {
-            sender = senderNameColorHex;
+            senderNameColor = senderNameColorHex;
             chatBox.text = chatBox.text +
-                "\n<Color='" + sender + "'><Size='" + senderNameTextSize + "'>" + senderName + " :</Size></Color>" +
+                "\n<Color='" + senderNameColor + "'><Size='" + senderNameTextSize + "'>" + senderName + " :</Size></Color>" +
                 " <Color='" + msgColorHex + "'><Size='" + msgTextSize + "'>" + msg + "</Size></Color>";
         }
         else
         {
-            sender = sender2NameColorHex;
+            senderNameColor = sender2NameColorHex;
             chatBox.text = chatBox.text +
-            "\n<Color='" + sender + "'><Size='" + senderNameTextSize + "'>" + senderName + " :</Size></Color>" +
+            "\n<Color='" + senderNameColor + "'><Size='" + senderNameTextSize + "'>" + senderName + " :</Size></Color>" +
             " <Color='" + msgColorHex + "'><Size='" + msgTextSize + "'>" + msg + "</Size></Color>";
         }
 

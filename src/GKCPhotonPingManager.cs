@@ -33,11 +33,11 @@ public class GKCPhotonPingManager : MonoBehaviour {
 			int ping = PhotonNetwork.GetPing();
 			text_ref.text = ping + " ms";//the ping of the player
 			//check ping
-			if (ping<maxBestPing*1) 
+			if (ping<maxBestPing) 
 			{
 				text_ref.color = goodPing;
 			}
-			else if (ping<moyBestPing*1) 
+			else if (ping<moyBestPing) 
 			{
 				text_ref.color = moyPing;
 			} 

@@ -228,7 +228,7 @@ public class GameUiManager : MonoBehaviour {
 
     public void DisplayBottomToastPopupWithNoTime (string msg) {
         informationText.text = msg;
-        informationTextParent.gameObject.SetActive (true);
+        informationTextParent.SetActive (true);
 
         informationTextParent.transform.localScale = Vector3.one;
         informationTextParent.transform.DOScale (0, 0.5f).From ();
@@ -238,6 +238,6 @@ public class GameUiManager : MonoBehaviour {
         if (IsInvoking ("HideBottomToastPopup")) {
             CancelInvoke ("HideBottomToastPopup");
         }
-        informationTextParent.transform.DOScale (0, 0.5f).OnComplete (() => { informationTextParent.gameObject.SetActive (false); });
+        informationTextParent.transform.DOScale (0, 0.5f).OnComplete (() => { informationTextParent.SetActive (false); });
     }
 }

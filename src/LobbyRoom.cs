@@ -39,8 +39,8 @@ public class LobbyRoom : MonoBehaviour
             return;
         }
 
-        string password = roomInfo.CustomProperties["PW"].ToString();
-        if (password == "null")
+        string passwordHash = roomInfo.CustomProperties["PW"].ToString();
+        if (passwordHash == "null")
         {
             JoinRoom();
             return;
@@ -51,7 +51,7 @@ public class LobbyRoom : MonoBehaviour
         MainSceneReferenceManager.Instance.accept_Btn.onClick.RemoveAllListeners();
         MainSceneReferenceManager.Instance.accept_Btn.onClick.AddListener(() =>
         {
-            if (NetworkManager.HashRoomPassword(roomInfo.CustomProperties["RN"].ToString(), MainSceneReferenceManager.Instance.password_If.text) == password)
+            if (NetworkManager.HashRoomPassword(roomInfo.CustomProperties["RN"].ToString(), MainSceneReferenceManager.Instance.password_If.text) == passwordHash)
             {
                 MainSceneReferenceManager.Instance.passwordPopup.Hide(false);
                 JoinRoom();

@@ -343,7 +343,7 @@ public class MultiplayerGameManager : MonoBehaviour
     /// The two arrays are parallel: entry i is one move. Moves are replayed in order through
     /// SelectChessman and MoveChessman, so the order of the arrays must match play order.
     /// </summary>
-    void OnReciveMovementHistory(Vector2[] fromDic , Vector2[] toDic)
+    void OnReciveMovementHistory(Vector2[] fromPositions , Vector2[] toPositions)
     {
         // A reply slower than the 5-second resend comes twice: the board and the clocks are
         // already synced by the first.
@@ -352,10 +352,10 @@ public class MultiplayerGameManager : MonoBehaviour
 
         BoardManager.Instance.moveHistoryList.Clear();
 
-        for (short i = 0; i < fromDic.Length; i++)
+        for (short i = 0; i < fromPositions.Length; i++)
         {
 
-            BoardManager.Instance.SelectChessman((int)fromDic[i].x, (int)fromDic[i].y);
+            BoardManager.Instance.SelectChessman((int)fromPositions[i].x, (int)fromPositions[i].y);
 
             // A king move of exactly two columns is a castle. The recorded king destination is
             // shifted before MoveChessman: a destination column of 2 is passed as 0, and 6 is
@@ -363,28 +363,28 @@ public class MultiplayerGameManager : MonoBehaviour
             if (BoardManager.Instance.selectedChessman is King)
             {
                 //if castle left syn rok
-                if (fromDic[i].x - toDic[i].x == 2)
+                if (fromPositions[i].x - toPositions[i].x == 2)
                 {
                     Debug.Log("King Castle Move 1");
-                    BoardManager.Instance.MoveChessman((int)toDic[i].x - 2, (int)toDic[i].y);
+                    BoardManager.Instance.MoveChessman((int)toPositions[i].x - 2, (int)toPositions[i].y);
                 }
                 //if castle right syn rok
-                else if (toDic[i].x - fromDic[i].x == 2)
+                else if (toPositions[i].x - fromPositions[i].x == 2)
                 {
                     Debug.Log("King Castle Move 2");
-                    BoardManager.Instance.MoveChessman((int)toDic[i].x + 1, (int)toDic[i].y);
+                    BoardManager.Instance.MoveChessman((int)toPositions[i].x + 1, (int)toPositions[i].y);
                 }
                 //if normal king move
                 else
                 {
                     Debug.Log("King Normal Move");
-                    BoardManager.Instance.MoveChessman((int)toDic[i].x, (int)toDic[i].y);
+                    BoardManager.Instance.MoveChessman((int)toPositions[i].x, (int)toPositions[i].y);
                 }
             }
 
             else
             {
-                BoardManager.Instance.MoveChessman((int)toDic[i].x, (int)toDic[i].y);
+                BoardManager.Instance.MoveChessman((int)toPositions[i].x, (int)toPositions[i].y);
             }
 
 
@@ -459,8 +459,7 @@ public class MultiplayerGameManager : MonoBehaviour
     {
         Debug.Log("<Color='red'>White TimeOut</Color>");
         ChatManager.Instance.WriteDebugMsgInChatBox("White TimeOut", Color.green);
-        GameState.State winningState = GameState.State.WhiteTimeOut;
-        GameUiManager.Instance.UpdateStateUi(winningState);
+        GameUiManager.Instance.UpdateStateUi(GameState.State.WhiteTimeOut);
 
     }
     void OnBlackTimeOut()
@@ -468,16 +467,14 @@ public class MultiplayerGameManager : MonoBehaviour
         Debug.Log("<Color='red'>Black TimeOut</Color>");
         ChatManager.Instance.WriteDebugMsgInChatBox("Black TimeOut", Color.green);
 
-        GameState.State winningState = GameState.State.BlackTimeOut;
-        GameUiManager.Instance.UpdateStateUi(winningState);
+        GameUiManager.Instance.UpdateStateUi(GameState.State.BlackTimeOut);
     }
     void OnDrawTimeOut()
     {
         Debug.Log("<Color='red'>Draw TimeOut</Color>");
 
         ChatManager.Instance.WriteDebugMsgInChatBox("Draw TimeOut", Color.green);
-        GameState.State winningState = GameState.State.DrawTimeOut;
-        GameUiManager.Instance.UpdateStateUi(winningState); 
+        GameUiManager.Instance.UpdateStateUi(GameState.State.DrawTimeOut); 
     }
     /// <summary>
     /// Counts down whichever side is to move. The loop keeps running while that side is to move, or
@@ -485,8 +482,6 @@ public class MultiplayerGameManager : MonoBehaviour
     /// </summary>
     IEnumerator TimeCounter()
     {
-#region Refactored
-
         if (timePerTurn == -1) yield return null;
 
         Debug.Log("Coroutine running");
@@ -569,7 +564,6 @@ public class MultiplayerGameManager : MonoBehaviour
         {
             blackTimeoutEvent.Invoke();
         }
-#endregion
     }
 
     /// <summary>

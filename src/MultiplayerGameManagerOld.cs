@@ -361,20 +361,20 @@ public class MultiplayerGameManagerOld : MonoBehaviour
 
     /// <summary>
     /// Clears the history and replays each from/to pair through the normal select-and-move path,
-    /// which rebuilds the board. fromDic and toDic are read by the same index, so toDic must be at
-    /// least as long as fromDic.
+    /// which rebuilds the board. fromPositions and toPositions are read by the same index, so
+    /// toPositions must be at least as long as fromPositions.
     /// </summary>
-    void OnReciveMovementHistory(Vector2[] fromDic, Vector2[] toDic)
+    void OnReciveMovementHistory(Vector2[] fromPositions, Vector2[] toPositions)
     {
         // A reply slower than the 5-second resend comes twice: the board and the clocks are
         // already synced by the first.
         if (isMovementHistoryArrived) return;
         isMovementHistoryArrived = true;
         BoardManager.Instance.moveHistoryList.Clear();
-        for (short i = 0; i < fromDic.Length; i++)
+        for (short i = 0; i < fromPositions.Length; i++)
         {
-            BoardManager.Instance.SelectChessman((int)fromDic[i].x, (int)fromDic[i].y);
-            BoardManager.Instance.MoveChessman((int)toDic[i].x, (int)toDic[i].y);
+            BoardManager.Instance.SelectChessman((int)fromPositions[i].x, (int)fromPositions[i].y);
+            BoardManager.Instance.MoveChessman((int)toPositions[i].x, (int)toPositions[i].y);
         }
         MultiplayerGameSceneReference.Instance.LoadingUi.Hide();
         gameSyncEvent.Invoke();
@@ -434,23 +434,20 @@ public class MultiplayerGameManagerOld : MonoBehaviour
     void OnWhiteTimeOut()
     {
         Debug.Log("<Color='red'>White TimeOut</Color>");
-        GameState.State s = GameState.State.WhiteTimeOut;
-        GameUiManager.Instance.UpdateStateUi(s);
+        GameUiManager.Instance.UpdateStateUi(GameState.State.WhiteTimeOut);
     }
 
     void OnBlackTimeOut()
     {
         Debug.Log("<Color='red'>Black TimeOut</Color>");
 
-        GameState.State s = GameState.State.BlackTimeOut;
-        GameUiManager.Instance.UpdateStateUi(s);
+        GameUiManager.Instance.UpdateStateUi(GameState.State.BlackTimeOut);
     }
 
     void OnDrawTimeOut()
     {
         Debug.Log("<Color='red'>Draw TimeOut</Color>");
-        GameState.State s = GameState.State.DrawTimeOut;
-        GameUiManager.Instance.UpdateStateUi(s);
+        GameUiManager.Instance.UpdateStateUi(GameState.State.DrawTimeOut);
     }
 
     /// <summary>

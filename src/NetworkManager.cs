@@ -338,11 +338,11 @@ public class NetworkManager : MonoBehaviour
         if (newPlayer.UserId != currentRoom.CustomProperties["P1"].ToString() &&
             newPlayer.UserId != currentRoom.CustomProperties["P2"].ToString())
         {
-            NetworkPlayer tempNP = new NetworkPlayer();
-            tempNP.photonPlayer = newPlayer;
-            tempNP.isSpectator = true;
+            NetworkPlayer spectator = new NetworkPlayer();
+            spectator.photonPlayer = newPlayer;
+            spectator.isSpectator = true;
 
-            spectatorsList.Add(tempNP);
+            spectatorsList.Add(spectator);
         }
         else
         {
@@ -543,7 +543,7 @@ public class NetworkManager : MonoBehaviour
                     MainSceneReferenceManager.Instance.roomName.text = lastJoinedRoomData["RN"];
                     MainSceneReferenceManager.Instance.roomToken.text = lastJoinedRoomData["TN"];
                     MainSceneReferenceManager.Instance.roomBetNbr.text =
-                    int.Parse(lastJoinedRoomData["BN"].ToString()) == -1 ? "∞" : lastJoinedRoomData["BN"].ToString();
+                    int.Parse(lastJoinedRoomData["BN"]) == -1 ? "∞" : lastJoinedRoomData["BN"];
                     MainSceneReferenceManager.Instance.roomTimePerTurn.text = RoomUtilityManager.Instance.FromSecondsToTimeFormat((int)currentRoom.CustomProperties["TPT"]);
                 }
                 else
@@ -670,13 +670,13 @@ public class NetworkManager : MonoBehaviour
             }
             else
             {
-                NetworkPlayer tempNP = new NetworkPlayer();
+                NetworkPlayer spectator = new NetworkPlayer();
 
-                tempNP.photonPlayer = PhotonNetwork.playerList[i];
+                spectator.photonPlayer = PhotonNetwork.playerList[i];
 
-                tempNP.isSpectator = true;
+                spectator.isSpectator = true;
 
-                spectatorsList.Add(tempNP);
+                spectatorsList.Add(spectator);
 
                 // check if you are a spectator or not
                 if (PhotonNetwork.player.UserId == PhotonNetwork.playerList[i].UserId)
@@ -1180,13 +1180,13 @@ public class NetworkManager : MonoBehaviour
         ChatManager.Instance.WriteDebugMsgInChatBox("the other player is asking for Movement history and game data", Color.green);
 
         // convert the moveHistoryList in two arrays
-        Vector2[] fromDic = new Vector2[BoardManager.Instance.moveHistoryList.Count];
-        Vector2[] toDic = new Vector2[BoardManager.Instance.moveHistoryList.Count];
+        Vector2[] fromPositions = new Vector2[BoardManager.Instance.moveHistoryList.Count];
+        Vector2[] toPositions = new Vector2[BoardManager.Instance.moveHistoryList.Count];
 
         for (short i = 0; i < BoardManager.Instance.moveHistoryList.Count; i++)
         {
-            fromDic[i] = BoardManager.Instance.moveHistoryList[i].fromPosition;
-            toDic[i] = BoardManager.Instance.moveHistoryList[i].toPosition;
+            fromPositions[i] = BoardManager.Instance.moveHistoryList[i].fromPosition;
+            toPositions[i] = BoardManager.Instance.moveHistoryList[i].toPosition;
         }
 
         int whiteRemainingBets = -1;
@@ -1208,13 +1208,13 @@ public class NetworkManager : MonoBehaviour
         ChatManager.Instance.WriteDebugMsgInChatBox("(whitePlayerCurrentTimePerTurn : " + MultiplayerGameManager.Instance.whitePlayerCurrentTimePerTurn + ")", Color.green);
         ChatManager.Instance.WriteDebugMsgInChatBox("(blackPlayerCurrentTimePerTurn : " + MultiplayerGameManager.Instance.blackPlayerCurrentTimePerTurn + ")", Color.green);
 
-        photonView.RPC("RPC_SendMovementHistory", info.sender, fromDic, toDic,
+        photonView.RPC("RPC_SendMovementHistory", info.sender, fromPositions, toPositions,
             MultiplayerGameManager.Instance.localNetworkPlayer.isPlayerWhite, MultiplayerGameManager.Instance.jokeputToken, MultiplayerGameManager.Instance.gameTime, MultiplayerGameManager.Instance.timePerTurn, MultiplayerGameManager.Instance.whitePlayerCurrentTimePerTurn, MultiplayerGameManager.Instance.blackPlayerCurrentTimePerTurn, whiteRemainingBets, blackRemainingBets);
 
     }
 
     [PunRPC]
-    void RPC_SendMovementHistory(Vector2[] fromDic, Vector2[] toDic, bool isPlayerWhite, int jokeputToken, int gameTime, int timePerTurn, int whitePlayerCurrentTimePerTurn, int blackPlayerCurrentTimePerTurn, int whiteRemainingBets, int blackRemainingBets)
+    void RPC_SendMovementHistory(Vector2[] fromPositions, Vector2[] toPositions, bool isPlayerWhite, int jokeputToken, int gameTime, int timePerTurn, int whitePlayerCurrentTimePerTurn, int blackPlayerCurrentTimePerTurn, int whiteRemainingBets, int blackRemainingBets)
     {
         // change the player team
         if (!isPlayerWhite)
@@ -1277,7 +1277,7 @@ public class NetworkManager : MonoBehaviour
             ChatManager.Instance.WriteDebugMsgInChatBox("(blackPlayerCurrentTimePerTurn : " + MultiplayerGameManager.Instance.blackPlayerCurrentTimePerTurn + ")", Color.green);
         }
 
-        MultiplayerGameManager.Instance.syncMovementHistoryEvent.Invoke(fromDic, toDic);
+        MultiplayerGameManager.Instance.syncMovementHistoryEvent.Invoke(fromPositions, toPositions);
     }
 
     public void SendPromotePiece(int newChessmanId, Vector2 pos)
@@ -1348,18 +1348,18 @@ public class NetworkManager : MonoBehaviour
     void RPC_SendSurrender(bool isWhite)
     {
 
-        GameState.State tempState;
+        GameState.State surrenderState;
 
         if (isWhite)
         {
-            tempState = GameState.State.WhiteSurrender;
+            surrenderState = GameState.State.WhiteSurrender;
 
         }
         else
         {
-            tempState = GameState.State.BlackSurrender;
+            surrenderState = GameState.State.BlackSurrender;
         }
-        GameUiManager.Instance.UpdateStateUi(tempState, false);
+        GameUiManager.Instance.UpdateStateUi(surrenderState, false);
     }
 
     public void SendAskForDraw(PhotonPlayer opponent)
@@ -1382,8 +1382,7 @@ public class NetworkManager : MonoBehaviour
     [PunRPC]
     void RPC_SendDealDraw()
     {
-        GameState.State tempState = GameState.State.DrawDeal;
-        GameUiManager.Instance.UpdateStateUi(tempState, false);
+        GameUiManager.Instance.UpdateStateUi(GameState.State.DrawDeal, false);
     }
 
     public void SendNoDealDraw(PhotonPlayer opponent)
