@@ -233,13 +233,13 @@ public class AccountConnectionManager : MonoBehaviour
     /// </summary>
     void ConnectToPlayFabUsingFaceBookAccount()
     {
-        var registerRequest = new LoginWithFacebookRequest
+        var loginRequest = new LoginWithFacebookRequest
         {
             TitleId = PlayFabSettings.TitleId,
             AccessToken = FacebookManager.singelton.accessToken,
             CreateAccount = true,
         };
-        PlayFabClientAPI.LoginWithFacebook(registerRequest, result => OnFacebookPlayFabLoginResult(result), error => OnPlayFabLoginError(error));
+        PlayFabClientAPI.LoginWithFacebook(loginRequest, result => OnFacebookPlayFabLoginResult(result), error => OnPlayFabLoginError(error));
     }
 
     void OnFacebookPlayFabLoginResult(LoginResult result)
@@ -297,19 +297,19 @@ public class AccountConnectionManager : MonoBehaviour
 
     void ConnectToPlayFabUsingGoogleAccount()
     {
-        LoginWithGoogleAccountRequest registerRequest = new LoginWithGoogleAccountRequest();
-        registerRequest.TitleId = PlayFabSettings.TitleId;
+        LoginWithGoogleAccountRequest loginRequest = new LoginWithGoogleAccountRequest();
+        loginRequest.TitleId = PlayFabSettings.TitleId;
         Debug.Log("auth code received: " + !string.IsNullOrEmpty(GooglePlayManager.Instance.serverAuth));
-        registerRequest.ServerAuthCode = GooglePlayManager.Instance.serverAuth;
-        registerRequest.CreateAccount = true;
+        loginRequest.ServerAuthCode = GooglePlayManager.Instance.serverAuth;
+        loginRequest.CreateAccount = true;
         // Title data and account info are requested in the same login call.
-        registerRequest.InfoRequestParameters = new GetPlayerCombinedInfoRequestParams
+        loginRequest.InfoRequestParameters = new GetPlayerCombinedInfoRequestParams
         {
             GetTitleData = true,
             GetUserAccountInfo = true,
         };
 
-        PlayFabClientAPI.LoginWithGoogleAccount(registerRequest, result => OnGooglePlayFabLoginResult(result), error => OnPlayFabLoginError(error));
+        PlayFabClientAPI.LoginWithGoogleAccount(loginRequest, result => OnGooglePlayFabLoginResult(result), error => OnPlayFabLoginError(error));
     }
 
     void OnGooglePlayFabLoginResult(LoginResult result)

@@ -61,9 +61,9 @@ public class AdminManager : MonoBehaviour
         {
             Destroy(transactionObject.transform.parent.GetChild(i).gameObject);
         }
-        foreach (var item in transactions.Keys)
+        foreach (var userId in transactions.Keys)
         {
-            foreach (var innerItem in transactions[item])
+            foreach (var innerItem in transactions[userId])
             {
                 if(FirebaseTransaction.StateToString(currentState) != innerItem.Value.paymentState)
                     continue;
@@ -86,11 +86,11 @@ public class AdminManager : MonoBehaviour
 
                 if(currentState == FirebaseTransaction.State.pending)
                 {
-                    var keyTmp = item;
-                    var innerkeyTmp = innerItem.Key;
+                    var transactionUserId = userId;
+                    var transactionId = innerItem.Key;
                     approvedBtn.onClick.AddListener(()=>
                     { 
-                        FireBaseManager.Instance.UpdateTransaction(keyTmp, innerkeyTmp, FirebaseTransaction.StateToString(FirebaseTransaction.State.approved), ()=>
+                        FireBaseManager.Instance.UpdateTransaction(transactionUserId, transactionId, FirebaseTransaction.StateToString(FirebaseTransaction.State.approved), ()=>
                         {
                             Destroy(transactionClone);
                         });
@@ -98,7 +98,7 @@ public class AdminManager : MonoBehaviour
                     
                     canceledBtn.onClick.AddListener(()=>
                     { 
-                        FireBaseManager.Instance.UpdateTransaction(keyTmp, innerkeyTmp, FirebaseTransaction.StateToString(FirebaseTransaction.State.canceled), ()=>
+                        FireBaseManager.Instance.UpdateTransaction(transactionUserId, transactionId, FirebaseTransaction.StateToString(FirebaseTransaction.State.canceled), ()=>
                         {
                             Destroy(transactionClone);
                         });

@@ -25,10 +25,8 @@ public class AdsManager : MonoBehaviour
 
     private void RequestBanner()
     {
-        string unitId = adUnitId;
-
         // Create a banner at the bottom of the screen.
-        bannerView = new BannerView(unitId, AdSize.Banner, AdPosition.Bottom);
+        bannerView = new BannerView(adUnitId, AdSize.Banner, AdPosition.Bottom);
         // Create an empty ad request.
         AdRequest request = new AdRequest.Builder().Build();
 

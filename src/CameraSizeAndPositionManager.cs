@@ -95,7 +95,6 @@ public class CameraSizeAndPositionManager : MonoBehaviour {
     }
 
     private void UpdateUiSize () {
-        Vector3 squareLeftPos = cam.WorldToScreenPoint (new Vector3 (8, 0, 0));  // position of the 8eme square in right on the board in world space to screen space
         UiRectTransform.offsetMin = new Vector2 (uiCanvas.rect.height, UiRectTransform.offsetMin.y);
     }
 

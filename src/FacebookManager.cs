@@ -118,9 +118,9 @@ public class FacebookManager : MonoBehaviour
         if (FB.IsLoggedIn)
         {
             // Written to the log for diagnostics only.
-            foreach (var i in AccessToken.CurrentAccessToken.Permissions)
+            foreach (var permission in AccessToken.CurrentAccessToken.Permissions)
             {
-                Debug.Log("|||---Fb Prem---||| : " + i);
+                Debug.Log("|||---Fb Prem---||| : " + permission);
             }
             GetTheUserInfo();
         }
@@ -159,7 +159,7 @@ public class FacebookManager : MonoBehaviour
             // The previous user values are then kept.
             if (profile.ContainsKey("name"))
             {
-                user.userName = profile["name"].ToString();
+                user.userName = profile["name"];
             }
             else
             {
@@ -167,7 +167,7 @@ public class FacebookManager : MonoBehaviour
             }
             if (profile.ContainsKey("email"))
             {
-                user.userEmail = profile["email"].ToString();
+                user.userEmail = profile["email"];
             }
             else
             {
@@ -226,13 +226,13 @@ public class FacebookManager : MonoBehaviour
     {
         var dict = Json.Deserialize(response) as Dictionary<string, object>;
         object temp;
-        List<object> profile = new List<object>();
+        List<object> friends = new List<object>();
 
         if (dict.TryGetValue("friends", out temp))
         {
-            profile = (List<object>)((Dictionary<string, object>)temp)["data"];
+            friends = (List<object>)((Dictionary<string, object>)temp)["data"];
         }
 
-        return profile;
+        return friends;
     }
 }

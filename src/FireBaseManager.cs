@@ -390,11 +390,11 @@ public class FireBaseManager : MonoBehaviour
            string json = task.Result.GetRawJsonValue(); //Just see the Json that you Deserialize
 
            Debug.Log(json);
-           Dictionary<string, long> Publicq = JsonConvert.DeserializeObject<Dictionary<string, long>>(json);
-           Debug.Log(Publicq["lastOnlineCheckTime"]);
+           Dictionary<string, long> publicValues = JsonConvert.DeserializeObject<Dictionary<string, long>>(json);
+           Debug.Log(publicValues["lastOnlineCheckTime"]);
            // ServerValue.Timestamp is only a placeholder the server fills in on a write, so the
            // device's clock stands for now.
-           if (Publicq["lastOnlineCheckTime"] + 15 > DateTimeOffset.UtcNow.ToUnixTimeMilliseconds())
+           if (publicValues["lastOnlineCheckTime"] + 15 > DateTimeOffset.UtcNow.ToUnixTimeMilliseconds())
            {
                Debug.Log("+15 sec");
            }
@@ -412,8 +412,8 @@ public class FireBaseManager : MonoBehaviour
     {
         if (!isFireBaseInitialized)
             return;
-        var so = new FirebaseOnlineUser(true, AccountConnectionManager.Instance.playFabUser.AccountInfo.TitleInfo.DisplayName, AccountConnectionManager.Instance.playFabUser.AccountInfo.PlayFabId, "null", "null", ServerValue.Timestamp);
-        string json = JsonUtility.ToJson(so);
+        var onlineUser = new FirebaseOnlineUser(true, AccountConnectionManager.Instance.playFabUser.AccountInfo.TitleInfo.DisplayName, AccountConnectionManager.Instance.playFabUser.AccountInfo.PlayFabId, "null", "null", ServerValue.Timestamp);
+        string json = JsonUtility.ToJson(onlineUser);
 
         dataBaseReference.Child(ref_onlineUsers).Child(AccountConnectionManager.Instance.playFabUser.AccountInfo.PlayFabId).SetRawJsonValueAsync(json);
         dataBaseReference.Child(ref_onlineUsers).Child(AccountConnectionManager.Instance.playFabUser.AccountInfo.PlayFabId).UpdateChildrenAsync(new Dictionary<string, object>
@@ -511,11 +511,11 @@ public class FireBaseManager : MonoBehaviour
             firebaseOnlineUserList.Add(fuser);
             Debug.Log(fuser.userName + " is added to the online user List");
 
-            GameObject so = Instantiate(MainSceneReferenceManager.Instance.playerInvitation_Btn.gameObject) as GameObject;
-            so.transform.SetParent(MainSceneReferenceManager.Instance.playerInvitation_Btn.transform.parent, false);
-            Button playerToInvite_Btn = so.gameObject.GetComponent<Button>();
-            Text userName_txt = so.transform.GetChild(0).GetComponent<Text>();
-            so.gameObject.SetActive(true);
+            GameObject invitationButton = Instantiate(MainSceneReferenceManager.Instance.playerInvitation_Btn.gameObject);
+            invitationButton.transform.SetParent(MainSceneReferenceManager.Instance.playerInvitation_Btn.transform.parent, false);
+            Button playerToInvite_Btn = invitationButton.GetComponent<Button>();
+            Text userName_txt = invitationButton.transform.GetChild(0).GetComponent<Text>();
+            invitationButton.SetActive(true);
             userName_txt.text = fuser.userName;
             playerToInvite_Btn.onClick.AddListener(() =>
             {
@@ -524,7 +524,7 @@ public class FireBaseManager : MonoBehaviour
                 dataBaseReference.Child(ref_onlineUsers).Child(fuser.userId).Child("lastInviteRoomId").SetValueAsync(PhotonNetwork.room.Name);
                 playerToInvite_Btn.interactable = false;
             });
-            firebaseOnlineUserGameObjectList.Add(so.gameObject);
+            firebaseOnlineUserGameObjectList.Add(invitationButton);
         }
     }
     void ListenForRemovedOnlineUsers(object sender, ChildChangedEventArgs args)
@@ -617,18 +617,16 @@ public class FireBaseManager : MonoBehaviour
                 Debug.LogError("GetUserTransactions encountered an error: " + task.Exception);
                 return;
             }
-            string json = task.Result.GetRawJsonValue();
-            DataSnapshot snapshot = task.Result;
-            foreach (DataSnapshot child in snapshot.Children)
+            foreach (DataSnapshot child in task.Result.Children)
             {
                 Debug.Log(child.GetRawJsonValue());
                 FirebaseTransaction firebaseTransaction = JsonUtility.FromJson<FirebaseTransaction>(child.GetRawJsonValue());
-                GameObject so = Instantiate(MainSceneReferenceManager.Instance.transaction) as GameObject;
-                so.transform.SetParent(MainSceneReferenceManager.Instance.transaction.transform.parent, false);
-                Text id_txt = so.transform.GetChild(0).GetComponent<Text>();
-                Text type_txt = so.transform.GetChild(1).GetComponent<Text>();
-                Text price_txt = so.transform.GetChild(2).GetComponent<Text>();
-                Text state_txt = so.transform.GetChild(3).GetComponent<Text>();
+                GameObject transactionRow = Instantiate(MainSceneReferenceManager.Instance.transaction);
+                transactionRow.transform.SetParent(MainSceneReferenceManager.Instance.transaction.transform.parent, false);
+                Text id_txt = transactionRow.transform.GetChild(0).GetComponent<Text>();
+                Text type_txt = transactionRow.transform.GetChild(1).GetComponent<Text>();
+                Text price_txt = transactionRow.transform.GetChild(2).GetComponent<Text>();
+                Text state_txt = transactionRow.transform.GetChild(3).GetComponent<Text>();
                 id_txt.text = firebaseTransaction.paymentId;
                 type_txt.text = firebaseTransaction.paymentType;
                 price_txt.text = firebaseTransaction.price + "";
@@ -650,7 +648,7 @@ public class FireBaseManager : MonoBehaviour
                         break;
                 }
 
-                so.SetActive(true);
+                transactionRow.SetActive(true);
             }
         });
     }
@@ -708,14 +706,14 @@ public class FireBaseManager : MonoBehaviour
         var request = new GetTimeRequest();
         PlayFabClientAPI.GetTime(request, OnInitServerTimeSuccess, OnInitServerTimeFail);
     }
-    private void OnInitServerTimeFail(PlayFabError obj)
+    private void OnInitServerTimeFail(PlayFabError error)
     {
-        Debug.Log(obj.ErrorDetails);
+        Debug.Log(error.ErrorDetails);
     }
-    void OnInitServerTimeSuccess(GetTimeResult obj)
+    void OnInitServerTimeSuccess(GetTimeResult result)
     {
-        serverDateTime = obj.Time;
-        var tournementdata = new FireBaseLastPlayedTournementData(serverDateTime.Date.ToShortDateString() + "", serverDateTime.TimeOfDay.ToString(), AccountConnectionManager.Instance.playFabUser.AccountInfo.PlayFabId, AccountConnectionManager.Instance.playFabUser.AccountInfo.TitleInfo.DisplayName, AccountConnectionManager.Instance.playFabUser.AccountInfo.TitleInfo.AvatarUrl, prizeInToken);
+        serverDateTime = result.Time;
+        var tournementdata = new FireBaseLastPlayedTournementData(serverDateTime.Date.ToShortDateString(), serverDateTime.TimeOfDay.ToString(), AccountConnectionManager.Instance.playFabUser.AccountInfo.PlayFabId, AccountConnectionManager.Instance.playFabUser.AccountInfo.TitleInfo.DisplayName, AccountConnectionManager.Instance.playFabUser.AccountInfo.TitleInfo.AvatarUrl, prizeInToken);
         SetTournamentDataToFirebase(tournementdata);
     }
 

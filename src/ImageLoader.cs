@@ -42,9 +42,7 @@ public class ImageLoader : MonoBehaviour
         Texture2D texture = imageURLWWW.texture;
         if (texture != null)
         {
-            Sprite s = new Sprite();
-            s = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
-            imgComponent.sprite = s;
+            imgComponent.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
             imgComponent.enabled = true;
             Debug.Log("<Color=green>Image Loader :Image Loaded Successfly</Color>");
         }

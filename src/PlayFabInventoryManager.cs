@@ -167,7 +167,7 @@ public class PlayFabInventoryManager : MonoBehaviour {
 	void OnGetTitleDataSuccess(GetTitleDataResult result)
 	{
 
-        chessGameMaxTime =int.Parse(result.Data["ChessGameMaxTime"]);
+        chessGameMaxTime =int.Parse(result.Data[GameConstants.Values.playFabData_ChessGameMaxTime]);
         challengeGameMaxTime = int.Parse(result.Data["ChallengeGameMaxTime"]);
         challengeTimePerTurn = int.Parse(result.Data["ChallengeTimePerTurnInSecond"]);
 		chessChatDebug = int.Parse(result.Data["chessChatDebug"]);

@@ -29,10 +29,10 @@ public class PlayFabTitleDataManager : MonoBehaviour
         PlayFabClientAPI.GetTitleData(request, OnGetGameVersionSuccess, OnGetGameVersionFail);
     }
 
-    private void OnGetGameVersionSuccess(GetTitleDataResult obj)
+    private void OnGetGameVersionSuccess(GetTitleDataResult result)
     {
         // The indexer throws KeyNotFoundException if the title data lacks the version key.
-        playFabData_LastGameVersion = obj.Data[GameConstants.Values.playFabData_LastGameVersion];
+        playFabData_LastGameVersion = result.Data[GameConstants.Values.playFabData_LastGameVersion];
 
         // The published version is written with a dot, so it is read the same on every device culture.
         if(NetworkManager.Instance.gameVersion >= float.Parse(playFabData_LastGameVersion, CultureInfo.InvariantCulture))
@@ -50,10 +50,10 @@ public class PlayFabTitleDataManager : MonoBehaviour
         }
     }
 
-    private void OnGetGameVersionFail(PlayFabError obj)
+    private void OnGetGameVersionFail(PlayFabError error)
     {
         // Shown as a failed login is: the loading panel goes and the error is written.
-        Debug.Log(obj.ErrorDetails);
-        AccountConnectionManager.Instance.OnPlayFabLoginError(obj);
+        Debug.Log(error.ErrorDetails);
+        AccountConnectionManager.Instance.OnPlayFabLoginError(error);
     }
 }

@@ -32,18 +32,16 @@ public class TokenSellManager : MonoBehaviour
 	}
 	
 
-	private void OnGetUserDataFail(PlayFabError obj)
+	private void OnGetUserDataFail(PlayFabError error)
 	{
-		Debug.Log(obj);
+		Debug.Log(error);
 	}
 
 	private void OnGetUserDataSuccess(GetUserDataResult data)
 	{
-		UserDataRecord record = new UserDataRecord();
 		if(data.Data.ContainsKey("paypal_Email"))
 		{
-			record = data.Data["paypal_Email"];
-			paypal_Email = record.Value;
+			paypal_Email = data.Data["paypal_Email"].Value;
 			MainSceneReferenceManager.Instance.tokenSell_id_txt.text = paypal_Email;
 		}else
 		{
@@ -52,11 +50,9 @@ public class TokenSellManager : MonoBehaviour
 
 
 
-		UserDataRecord record2 = new UserDataRecord();
 		if (data.Data.ContainsKey("IBAN_ID"))
 		{
-			record2 = data.Data["IBAN_ID"];
-			IBAN_ID = record2.Value;
+			IBAN_ID = data.Data["IBAN_ID"].Value;
 		}else
 		{
 			IBAN_ID = string.Empty;
@@ -147,14 +143,14 @@ public class TokenSellManager : MonoBehaviour
 		MainSceneReferenceManager.Instance.LoadingUi.Show(false);
 	}
 
-	private void OnSetIBAN_ID_Fail(PlayFabError obj)
+	private void OnSetIBAN_ID_Fail(PlayFabError error)
 	{
-		Debug.Log(obj);
+		Debug.Log(error);
 		MainSceneReferenceManager.Instance.LoadingUi.Hide(false);
 		NotificationManager.Instance.ShowErrorNotification(LocalizationManager.Instance.GetWord("inLogin_ConnectionProblem"));
 	}
 
-	private void OnSetIBAN_ID_Success(UpdateUserDataResult obj)
+	private void OnSetIBAN_ID_Success(UpdateUserDataResult result)
 	{
 		IBAN_ID = MainSceneReferenceManager.Instance.tokenSell_id_txt.text;
 		PlayFabInventoryManager.Instance.PurchaseSellToken(tokenNbr);
@@ -175,14 +171,14 @@ public class TokenSellManager : MonoBehaviour
 		MainSceneReferenceManager.Instance.LoadingUi.Show(false);
 	}
 
-	private void OnSetPaypalEmailFail(PlayFabError obj)
+	private void OnSetPaypalEmailFail(PlayFabError error)
 	{
-		Debug.Log(obj);
+		Debug.Log(error);
 		MainSceneReferenceManager.Instance.LoadingUi.Hide(false);
 		NotificationManager.Instance.ShowErrorNotification(LocalizationManager.Instance.GetWord("inLogin_ConnectionProblem"));
 	}
 
-	private void OnSetPaypalEmailSuccess(UpdateUserDataResult obj)
+	private void OnSetPaypalEmailSuccess(UpdateUserDataResult result)
 	{
 		paypal_Email = MainSceneReferenceManager.Instance.tokenSell_id_txt.text;
 		PlayFabInventoryManager.Instance.PurchaseSellToken(tokenNbr);

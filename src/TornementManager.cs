@@ -174,7 +174,7 @@ public class TornementManager : MonoBehaviour
         // numbering. Example: target 5, server day 3 gives (5-3+7)%7 = 2. Target 1, server day 5
         // gives 3.
         daysDiffrent = (tournementDayOfTheWeek - (int)serverDateTime.DayOfWeek + 7) % 7;
-        tornementDateOnly = serverDateTime.AddDays((int)daysDiffrent);
+        tornementDateOnly = serverDateTime.AddDays(daysDiffrent);
 
         Debug.Log(tornementDateOnly.Year + "-" + tornementDateOnly.Month + "-" + tornementDateOnly.Day);
         // The date part comes from the server date and the time from title data. A start time of
@@ -222,14 +222,14 @@ public class TornementManager : MonoBehaviour
         Debug.Log("Second Init");
         joinTornement_Btn.onClick.AddListener(() => {
             // Every key set here must also be listed in roomPropsInLobby for lobby visibility.
-            Hashtable hashtable = new Hashtable();
-            hashtable["RT"] = "Tournament";
-            hashtable["RN"] = GameConstants.Values.challange_TournamentRoomName;
-            hashtable["TN"] = FireBaseManager.Instance.gameJokePutValue;
-            hashtable["BN"] = -1;
-            hashtable["TPT"] = PlayFabInventoryManager.Instance.challengeTimePerTurn;
+            Hashtable roomProperties = new Hashtable();
+            roomProperties["RT"] = "Tournament";
+            roomProperties["RN"] = GameConstants.Values.challange_TournamentRoomName;
+            roomProperties["TN"] = FireBaseManager.Instance.gameJokePutValue;
+            roomProperties["BN"] = -1;
+            roomProperties["TPT"] = PlayFabInventoryManager.Instance.challengeTimePerTurn;
 
-            hashtable["PW"] = "null";
+            roomProperties["PW"] = "null";
 
             RoomOptions roomOptions = new RoomOptions();
             // The room is hidden from lobby listings, so it is reached only by its fixed name.
@@ -239,7 +239,7 @@ public class TornementManager : MonoBehaviour
             string[] roomPropsInLobby = { "RT", "RN", "TN", "BN", "TPT", "PW" };
 
             roomOptions.CustomRoomPropertiesForLobby = roomPropsInLobby;
-            roomOptions.CustomRoomProperties = hashtable;
+            roomOptions.CustomRoomProperties = roomProperties;
             roomOptions.EmptyRoomTtl = 0;
             roomOptions.IsVisible = false;
 
@@ -373,16 +373,16 @@ public class TornementManager : MonoBehaviour
         PlayFabClientAPI.GetTime(getTimeRequest, OnInitServerTimeSuccess, OnInitServerTimeFail);
     }
 
-    void OnInitServerTimeFail(PlayFabError obj)
+    void OnInitServerTimeFail(PlayFabError error)
     {
-        Debug.Log(obj.ErrorDetails);
+        Debug.Log(error.ErrorDetails);
     }
 
-    void OnInitServerTimeSuccess(GetTimeResult obj)
+    void OnInitServerTimeSuccess(GetTimeResult result)
     {
         // PlayFab returns this time in UTC, so the start time in title data is effectively
         // compared as UTC.
-        serverDateTime = obj.Time;
+        serverDateTime = result.Time;
         StartCoroutine(TimeUpdateCoroutine());
         RefreshTornementPlayFabData();
     }
@@ -415,13 +415,13 @@ public class TornementManager : MonoBehaviour
     /// This can arrive after the object is destroyed. Unity's overloaded == makes this compare
     /// equal to null then.
     /// </summary>
-    void OnRefreshTornementPlayFabDataSuccess(GetTitleDataResult obj)
+    void OnRefreshTornementPlayFabDataSuccess(GetTitleDataResult result)
     {
         // A missing key throws KeyNotFoundException, and a non-integer value makes int.Parse
         // throw. The day uses DayOfWeek numbering, where 0 is Sunday.
-        tornementStartTime = obj.Data[GameConstants.Values.playFabData_TornementStartTime];
-        tournementDayOfTheWeek = int.Parse(obj.Data[GameConstants.Values.playFabData_TournementDayOfTheWeek]);
-        tornementOnlineTimeInMinutes = int.Parse(obj.Data[GameConstants.Values.playFabData_tornementOnlineTimeInMinutes]);
+        tornementStartTime = result.Data[GameConstants.Values.playFabData_TornementStartTime];
+        tournementDayOfTheWeek = int.Parse(result.Data[GameConstants.Values.playFabData_TournementDayOfTheWeek]);
+        tornementOnlineTimeInMinutes = int.Parse(result.Data[GameConstants.Values.playFabData_tornementOnlineTimeInMinutes]);
         Debug.Log("<Color='red'>" + tournementDayOfTheWeek + "</Color>");
 
         //---if stoped object continue;
@@ -431,9 +431,9 @@ public class TornementManager : MonoBehaviour
         }
     }
 
-    void OnRefreshTornementPlayFabDataFail(PlayFabError obj)
+    void OnRefreshTornementPlayFabDataFail(PlayFabError error)
     {
-        Debug.Log(obj.ErrorDetails);
+        Debug.Log(error.ErrorDetails);
     }
 
     /// <summary>
@@ -451,29 +451,29 @@ public class TornementManager : MonoBehaviour
         PlayFabClientAPI.GetLeaderboard(getLeaderboardRequest, OnGetTheFirstAndLastPlayerSuccess, OnGetTheFirstAndLastPlayerFail);
     }
 
-    void OnGetTheFirstAndLastPlayerFail(PlayFabError obj)
+    void OnGetTheFirstAndLastPlayerFail(PlayFabError error)
     {
-        Debug.Log(obj);
-        Debug.Log(obj.Error);
-        Debug.Log(obj.ErrorMessage);
+        Debug.Log(error);
+        Debug.Log(error.Error);
+        Debug.Log(error.ErrorMessage);
     }
 
-    void OnGetTheFirstAndLastPlayerSuccess(GetLeaderboardResult obj)
+    void OnGetTheFirstAndLastPlayerSuccess(GetLeaderboardResult result)
     {
         // A missing entry shows the "inexistant" word and hides that slot's wins text.
-        if (obj.Leaderboard.Count > 0)
+        if (result.Leaderboard.Count > 0)
         {
-            if (obj.Leaderboard[0].Profile.AvatarUrl != null)
+            if (result.Leaderboard[0].Profile.AvatarUrl != null)
             {
-                ImageLoader.Instance.LoadImageFromNet(obj.Leaderboard[0].Profile.AvatarUrl, MainSceneReferenceManager.Instance.tornement_Player1Image_image);
+                ImageLoader.Instance.LoadImageFromNet(result.Leaderboard[0].Profile.AvatarUrl, MainSceneReferenceManager.Instance.tornement_Player1Image_image);
             }
             else
             {
                 MainSceneReferenceManager.Instance.tornement_Player1Image_image.sprite = MainSceneReferenceManager.Instance.defaultProfileImage;
             }
 
-            MainSceneReferenceManager.Instance.tornement_Player1Name_txt.text = obj.Leaderboard[0].DisplayName;
-            MainSceneReferenceManager.Instance.tornement_Player1Wins_txt.text = LocalizationManager.Instance.GetWord("inTornement_tokenWon") + " " + obj.Leaderboard[0].StatValue + " " + LocalizationManager.Instance.GetWord("token") + (obj.Leaderboard[0].StatValue > 1 ? "s" : string.Empty);
+            MainSceneReferenceManager.Instance.tornement_Player1Name_txt.text = result.Leaderboard[0].DisplayName;
+            MainSceneReferenceManager.Instance.tornement_Player1Wins_txt.text = LocalizationManager.Instance.GetWord("inTornement_tokenWon") + " " + result.Leaderboard[0].StatValue + " " + LocalizationManager.Instance.GetWord("token") + (result.Leaderboard[0].StatValue > 1 ? "s" : string.Empty);
         }
         else
         {
@@ -481,18 +481,18 @@ public class TornementManager : MonoBehaviour
             MainSceneReferenceManager.Instance.tornement_Player1Wins_txt.gameObject.SetActive(false);
         }
 
-        if (obj.Leaderboard.Count > 1)
+        if (result.Leaderboard.Count > 1)
         {
-            if (obj.Leaderboard[1].Profile.AvatarUrl != null)
+            if (result.Leaderboard[1].Profile.AvatarUrl != null)
             {
-                ImageLoader.Instance.LoadImageFromNet(obj.Leaderboard[1].Profile.AvatarUrl, MainSceneReferenceManager.Instance.tornement_Player2Image_image);
+                ImageLoader.Instance.LoadImageFromNet(result.Leaderboard[1].Profile.AvatarUrl, MainSceneReferenceManager.Instance.tornement_Player2Image_image);
             }
             else
             {
                 MainSceneReferenceManager.Instance.tornement_Player2Image_image.sprite = MainSceneReferenceManager.Instance.defaultProfileImage;
             }
-            MainSceneReferenceManager.Instance.tornement_Player2Name_txt.text = obj.Leaderboard[1].DisplayName;
-            MainSceneReferenceManager.Instance.tornement_Player2Wins_txt.text = LocalizationManager.Instance.GetWord("inTornement_tokenWon") + " " + obj.Leaderboard[1].StatValue + " "+ LocalizationManager.Instance.GetWord("token") + (obj.Leaderboard[1].StatValue > 1 ? "s" : string.Empty);
+            MainSceneReferenceManager.Instance.tornement_Player2Name_txt.text = result.Leaderboard[1].DisplayName;
+            MainSceneReferenceManager.Instance.tornement_Player2Wins_txt.text = LocalizationManager.Instance.GetWord("inTornement_tokenWon") + " " + result.Leaderboard[1].StatValue + " "+ LocalizationManager.Instance.GetWord("token") + (result.Leaderboard[1].StatValue > 1 ? "s" : string.Empty);
 
         }
         else
@@ -514,25 +514,25 @@ public class TornementManager : MonoBehaviour
         PlayFabClientAPI.GetLeaderboardAroundPlayer(getLeaderboardRequest, OnGetMyRankSuccess, OnGetMyRankFail);
     }
 
-    void OnGetMyRankFail(PlayFabError obj)
+    void OnGetMyRankFail(PlayFabError error)
     {
-        Debug.Log(obj);
+        Debug.Log(error);
         // Without a rank the player is not one of the top two, so OnTournementWaitingTimeEnd goes on.
         myRank = int.MaxValue;
     }
 
-    void OnGetMyRankSuccess(GetLeaderboardAroundPlayerResult obj)
+    void OnGetMyRankSuccess(GetLeaderboardAroundPlayerResult result)
     {
-        if (obj.Leaderboard.Count > 0)
+        if (result.Leaderboard.Count > 0)
         {
-            Debug.Log("Stats " + obj.Leaderboard[0].StatValue);
+            Debug.Log("Stats " + result.Leaderboard[0].StatValue);
             // Set before the UI null check so that OnTournementWaitingTimeEnd still unblocks.
-            myRank = obj.Leaderboard[0].Position;
+            myRank = result.Leaderboard[0].Position;
             if (MainSceneReferenceManager.Instance.tornement_Player3Name_txt == null)
                 return;
 
             // The top two already appear in slots 1 and 2, so their personal card is hidden.
-            if (obj.Leaderboard[0].Position == 0 || obj.Leaderboard[0].Position == 1)
+            if (result.Leaderboard[0].Position == 0 || result.Leaderboard[0].Position == 1)
             {
                 MainSceneReferenceManager.Instance.tornement_Player3Name_txt.transform.parent.gameObject.SetActive(false);
             }
@@ -557,16 +557,16 @@ public class TornementManager : MonoBehaviour
 
             // A zero score shows ∞. Otherwise the rank is the position plus one, so Position 4
             // displays 5.
-            if(obj.Leaderboard[0].StatValue == 0)
+            if(result.Leaderboard[0].StatValue == 0)
             {
                 MainSceneReferenceManager.Instance.tornement_Player3Rank_txt.text = LocalizationManager.Instance.GetWord("rank") + " : ∞";
             }
             else
             {
-                MainSceneReferenceManager.Instance.tornement_Player3Rank_txt.text = LocalizationManager.Instance.GetWord("rank") + " : " + (obj.Leaderboard[0].Position+1);
+                MainSceneReferenceManager.Instance.tornement_Player3Rank_txt.text = LocalizationManager.Instance.GetWord("rank") + " : " + (result.Leaderboard[0].Position+1);
             }
             MainSceneReferenceManager.Instance.tornement_Player3Name_txt.text = AccountConnectionManager.Instance.playFabUser.AccountInfo.TitleInfo.DisplayName;
-            MainSceneReferenceManager.Instance.tornement_Player3Wins_txt.text = LocalizationManager.Instance.GetWord("inTornement_tokenWon") + " " + obj.Leaderboard[0].StatValue + " " + LocalizationManager.Instance.GetWord("token") + (obj.Leaderboard[0].StatValue > 1 ? "s" : string.Empty);
+            MainSceneReferenceManager.Instance.tornement_Player3Wins_txt.text = LocalizationManager.Instance.GetWord("inTornement_tokenWon") + " " + result.Leaderboard[0].StatValue + " " + LocalizationManager.Instance.GetWord("token") + (result.Leaderboard[0].StatValue > 1 ? "s" : string.Empty);
         }
         else
         {
